@@ -1,0 +1,24 @@
+using PelteRel.Rex.EventMessaging;
+using UnityEngine;
+
+public class DestroyOnAllScenesLoaded : MonoBehaviour
+{
+    private void Awake()
+    {
+        // Lives only until every scene has loaded, then removes its own object.
+        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.AllScenesLoaded), ExistenceIsPain);
+    }
+
+    void ExistenceIsPain()
+    {
+        Destroy(this.gameObject);
+    }
+
+    /// <summary>
+    /// Unsubscribes so the event does not call back into a destroyed object.
+    /// </summary>
+    private void OnDestroy()
+    {
+        EventManager.StopListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.AllScenesLoaded), ExistenceIsPain);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using PelteRel.Rex.EventMessaging;
+using PelteRel.Rex.EventMessaging.EventDefinitions;
+using PelteRel.Rex.Utils;
+
+public class OpenSignUpLinkInBrowser : MonoBehaviour
+{
+    public void OnOpenBrowserLinkClicked()
+    {
+        // Opens the sign-up page in the system browser.
+        Application.OpenURL("https://app.example/registration/register");
+    }
+}

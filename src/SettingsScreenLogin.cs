@@ -1,0 +1,104 @@
+using UnityEngine;
+using TMPro;
+using PelteRel.Rex.EventMessaging;
+using PelteRel.Rex.EventMessaging.EventDefinitions;
+using PelteRel.Rex.Utils;
+
+[RequireComponent(typeof(CanvasController))]
+public class SettingsScreenLogin : MonoBehaviour
+{
+    [SerializeField]
+    private TMP_InputField usernameInputField;
+
+    [SerializeField]
+    private TMP_InputField passwordInputField;
+
+    [Header("Switch Login/Logout")]
+    [SerializeField]
+    private CanvasController loginCanvas;
+    [SerializeField]
+    private CanvasController logoutCanvas;
+    [SerializeField]
+    private TextMeshProUGUI LabelUserName;
+    [SerializeField]
+    private CanvasController greyOutAndBlockOverlay;
+
+    private string initUserName;
+    private CanvasController canvasController;
+
+    private void Awake()
+    {
+        canvasController = GetComponent<CanvasController>();
+
+        // The initial state comes from the current login status because the change event may
+        // already have fired.
+        loginCanvas.SetCanvasEnabled(
+            !(InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+        );
+
+        logoutCanvas.SetCanvasEnabled(
+            InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn
+        );
+
+        EventManager.StartListening(
+            LoginEvents.LoginInProgress.GetEventID(),
+            ShowGreyOverlay
+        );
+
+        EventManager.StartListeningInt(
+            LoginEvents.LoginStateChanged.GetEventID(),
+            ShowLoginUI
+        );
+    }
+
+    private void ShowGreyOverlay(bool loggingIn)
+    {
+        // The blocking overlay appears only while this settings canvas itself is showing.
+        greyOutAndBlockOverlay.SetCanvasEnabled(loggingIn && canvasController.IsCanvasEnabled);
+    }
+
+    private void ShowLoginUI(int loginStatusEnum)
+    {
+        bool userLoggedIn = ((WebApiConnection.LoginStates)loginStatusEnum) ==
+            WebApiConnection.LoginStates.UserLoggedIn;
+
+        if (initUserName == null)
+        {
+            // The label's first text is the template holding %USERNAME% and is reused on every
+            // login.
+            initUserName = LabelUserName.text;
+        }
+
+        if (userLoggedIn)
+        {
+            LabelUserName.text = initUserName.Replace("%USERNAME%", PlayerPrefs.GetString("REXSHOW_DISPLAYED_NAME"));
+        }
+        else
+        {
+            // The password is cleared on every state other than a user login, so it is not left in
+            // the field.
+            passwordInputField.text = string.Empty;
+        }
+
+        loginCanvas.SetCanvasEnabled(!userLoggedIn);
+        logoutCanvas.SetCanvasEnabled(userLoggedIn);
+    }
+
+    public void OnButtonLoginClick()
+    {
+        string[] loginCredentials = new string[] { usernameInputField.text, passwordInputField.text };
+        EventManager.TriggerEvent(LoginEvents.ButtonLogin.GetEventID(), loginCredentials);
+    }
+
+    public void OnButtonFacebookLoginClick()
+    {
+        EventManager.TriggerEvent(LoginEvents.ButtonFacebookLogin.GetEventID(), false);
+    }
+
+    public void OnButtonLogoutClick()
+    {
+        EventManager.TriggerEvent(LoginEvents.ButtonLogout.GetEventID());
+        // Logging out also resets the AR scene so no placed content stays on screen.
+        EventManager.TriggerEvent(ARScreenEvents.ResetARScene.GetEventID());
+    }
+}

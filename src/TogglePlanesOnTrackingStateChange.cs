@@ -1,0 +1,26 @@
+using PelteRel.Rex.EventMessaging;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
+using UnityEngine;
+
+/// <summary>
+/// Hides or shows this plane's mesh whenever the tracking state event reports whether plane
+/// rendering should be on.
+/// </summary>
+[RequireComponent(typeof(MeshRenderer))]
+public class TogglePlanesOnTrackingStateChange : MonoBehaviour
+{
+    private MeshRenderer planeRenderer;
+
+    private void Awake()
+    {
+        planeRenderer = GetComponent<MeshRenderer>();
+
+        // The listener receives a bool payload; true enables the renderer, false hides the plane.
+        EventManager.StartListening(ARScreenEvents.TrackingStateChanged.GetEventID(),
+            planeRenderingEnabled =>
+            {
+                planeRenderer.enabled = planeRenderingEnabled;
+            }
+        );
+    }
+}
