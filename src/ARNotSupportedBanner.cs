@@ -1,5 +1,5 @@
 using UnityEngine;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.EventMessaging;
 using PelteRel.Rex.Utils;
 

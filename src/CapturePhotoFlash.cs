@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 
 
 [RequireComponent(typeof(Image))]

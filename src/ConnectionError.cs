@@ -1,11 +1,10 @@
 using PelteRel.Rex;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Localization;
 using PelteRel.Rex.Web;
 using UnityEngine;
 using UnityEngine.UI;
-using WebApiConnection.RexApi;
 
 
 /// <summary>
@@ -22,6 +21,7 @@ public class ConnectionError : MonoBehaviour
         private Image disconnectedIndicator;
         private bool firstTime;
         private bool previouslyConnected = true;
+        private static RexConnectionChecker ConnectionChecker => WebApiConnection.RexApi.ConnectionChecker;
         #endregion
         
         
@@ -64,7 +64,7 @@ public class ConnectionError : MonoBehaviour
         
         #region Private Functions
 
-        private void ShowConnectionStatusToast(ConnectionStatus status)
+        private void ShowConnectionStatusToast(RexConnectionChecker.Status status)
         {
             if (firstTime)
             {
@@ -76,7 +76,7 @@ public class ConnectionError : MonoBehaviour
                 }
             }
 
-            if (status == ConnectionStatus.NotInitialized)
+            if (status == RexConnectionChecker.Status.NotInitialized)
             {
                 return;
             }

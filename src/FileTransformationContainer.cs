@@ -6,7 +6,7 @@ using Lean.Touch;
 using UnityEngine;
 using PelteRel.Rex.Web;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
 using PelteRel.Rex.Localization;
 
@@ -68,7 +68,7 @@ public class FileTransformationContainer : MonoBehaviour
     private bool hasTracking;
     private Coroutine translationDampRoutine;
 
-    private static readonly string onViewableFileLoadedEventID = EventManager.GetEventID(ARScreenEvents.OnViewableFilesLoaded);
+    private static readonly string onViewableFileLoadedEventID = ARScreenEvents.OnViewableFilesLoaded.GetEventID();
 
     private void Awake()
     {

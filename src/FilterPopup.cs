@@ -38,7 +38,7 @@ public class FilterPopup : MonoBehaviour
         isLoggedIn = InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn;
 
         // Implicitly sets correct toggle state, e.g. active when logged in
-        EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged, (int loginStatus) =>
+        EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), (int loginStatus) =>
         {
             isLoggedIn = loginStatus == (int) WebApiConnection.LoginStates.UserLoggedIn;
             InitCheckbox();

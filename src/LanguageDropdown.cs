@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using TMPro;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Localization;
 
 [RequireComponent(typeof(TMP_Dropdown))]

@@ -29,7 +29,7 @@ public class LoadingIndicatorWobble : InstancedMonoBehaviour<LoadingIndicatorWob
         minVal = 1.0f - change;
         maxVal = 1.0f + change;
 
-        EventManager.StartListening(EventDefinitions.ARScreenEvents.ResetARScene, () => { SetEnabled(false); });
+        EventManager.StartListening(EventDefinitions.ARScreenEvents.ResetARScene.GetEventID(), () => { SetEnabled(false); });
     }
 
     public void SetEnabled(bool isEnabled)

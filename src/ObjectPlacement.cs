@@ -83,7 +83,7 @@ public abstract class ObjectPlacement : MonoBehaviour
                 }
                 if (fileTransformMode == FileTransformationMode.UpdateAndResetScale)
                 {
-                    fileTransformationContainer.SetPhysicalSize();
+                    fileTransformationContainer.SetPhysicalSize(0.5f);
                 }
             }
 
@@ -134,7 +134,7 @@ public abstract class ObjectPlacement : MonoBehaviour
             // On first placement the object is put half a metre in front of the camera at physical
             // size and parented to the camera.
             fileTransformationContainer.SetWorldPosition(viewerCamera.transform.position + viewerCamera.transform.forward * 0.5f, false, false);
-            fileTransformationContainer.SetPhysicalSize();
+            fileTransformationContainer.SetPhysicalSize(0.5f);
             
             SnapToCameraActive(true);
         }

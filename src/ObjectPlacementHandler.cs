@@ -1,6 +1,5 @@
 using Lean.Touch;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.UI;
 using PelteRel.Rex.Utils;
 using UnityEngine;
 using UnityEngine.Events;

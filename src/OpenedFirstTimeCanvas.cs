@@ -2,7 +2,7 @@ using UnityEngine;
 
 using PelteRel.Rex;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 
 
 [RequireComponent(typeof(CanvasController))]

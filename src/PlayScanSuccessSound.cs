@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 
 [RequireComponent(typeof(AudioSource))]
 public class PlayScanSuccessSound : MonoBehaviour

@@ -22,6 +22,6 @@ public class ProjectListEntry : MonoBehaviour
     public void OnProjectListEntryClick()
     {
         InstancedMonoBehaviour<UIHandler>.Instance.OnListEntryClick();
-        InstancedMonoBehaviour<RexReferenceLoader>.Instance.LoadReferenceStructure(projectMetaData);
+        InstancedMonoBehaviour<RexReferenceLoader>.Instance.LoadReferenceStructure(projectMetaData, false);
     }
 }

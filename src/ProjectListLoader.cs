@@ -156,7 +156,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
         scrollRect = GetComponent<ScrollRect>();
         dragToReloadInitAnchoredPosition = dragToReloadTransform.anchoredPosition;
 
-        EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged, (int loginStatus) =>
+        EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), (int loginStatus) =>
         {
             ShowProjectList(loginStatus == (int)WebApiConnection.LoginStates.UserLoggedIn,
                             WebApiConnection.RexApi.ConnectionChecker.IsConnected);

@@ -21,6 +21,6 @@ public class QRHistoryEntry : MonoBehaviour
     {
         // The UI handler is notified before loading starts, the same order ProjectListEntry uses.
         InstancedMonoBehaviour<UIHandler>.Instance.OnListEntryClick();
-        InstancedMonoBehaviour<RexReferenceLoader>.Instance.LoadReferenceStructure(content);
+        InstancedMonoBehaviour<RexReferenceLoader>.Instance.LoadReferenceStructure(content, false);
     }
 }

@@ -1,14 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using PelteRel.Rex.Behaviour;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Localization;
-using PelteRel.Rex.UI;
 using PelteRel.Rex.Utils;
 using PelteRel.Rex.Web;
-using PelteRel.Services.Datahub.RexApi;
 using UnityEngine;
 
 /// <summary>
@@ -177,7 +174,7 @@ public class QRScanController : MonoBehaviour
                         WebApiConnection.LoginStates.PromoLoggedIn &&
                         !WebApiConnection.RexApi.ConnectionChecker.IsConnected) ||
                         InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus ==
-                    WebApiConnection.LoginStates.NotLoggedIn))
+                    WebApiConnection.LoginStates.LoggedOut))
         {
             return;
         }

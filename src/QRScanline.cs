@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 
 /// <summary>
 /// Moves this image from the canvas top down by one reference-resolution height and back, and shows

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using PelteRel.Rex.Web;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
 using PelteRel.Rex.RexFileReader;
 using PelteRel.Rex.Localization;
@@ -77,7 +77,7 @@ public class RexProjectFileObject : MonoBehaviour
             return;
         }
 
-        InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadStarted(rexProjectFile: this);
+        InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadStarted(projectFileObject: this);
 
         // Read before the download so that a conversion failure can tell a corrupt cached copy
         // from a fresh download.
@@ -87,7 +87,7 @@ public class RexProjectFileObject : MonoBehaviour
         {
             Debug.Log("Got " + data.Length + " bytes");
 
-            InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadFinished(rexProjectFile: this);
+            InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadFinished(projectFileObject: this);
 
             // In both early returns the container is not notified and the status stays Loading, so
             // the container's completion check never fires.
@@ -154,7 +154,7 @@ public class RexProjectFileObject : MonoBehaviour
         },
         (progress) =>
         {
-            InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.UpdateProgress(rexProjectFile: this, progress);
+            InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.UpdateProgress(projectFileObject: this, progress);
         });
     }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Localization;
 using PelteRel.Rex.Utils;
 using PelteRel.Rex.Web;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
 
 [RequireComponent(typeof(CanvasController))]

@@ -138,7 +138,7 @@ public class SortPopup : MonoBehaviour
 
         // Only Title and LastUpdated have icons; any other field leaves the previous sprite in
         // place.
-        if (sortField == RexSearchSortField.TItle)
+        if (sortField == RexSearchSortField.Name)
         {
             if (order == RexSearchSortMode.Ascending)
             {

@@ -4,7 +4,7 @@ using UnityEngine;
 using GoogleARCore;
 using PelteRel.Rex;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
 
 

@@ -2,9 +2,8 @@ using UnityEngine;
 
 using PelteRel.Rex;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
-using WebApiConnection.RexApi;
 
 
 /// <summary>

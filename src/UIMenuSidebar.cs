@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using UnityEngine;
 
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
 
 /// <summary>

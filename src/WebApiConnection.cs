@@ -1,5 +1,5 @@
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.EventMessaging.EventDefinitions;
+using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Localization;
 using PelteRel.Rex.Web;
 using PelteRel.Rex.Utils;
@@ -7,13 +7,9 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using UnityEngine.U2D;
 using UnityEngine.UI;
 using Assets.USecurity;
 using UnityEngine.Events;
-using PelteRel.Rex.AssetBundles.AssetLoading;
-using Assets.Pages;
-using PelteRel.Rex.ContentLoading;
 
 /// <summary>
 /// Singleton component that owns the static web API client, keeps the login state and answers the
@@ -58,7 +54,7 @@ public class WebApiConnection : InstancedMonoBehaviour<WebApiConnection>
 
             // If the checker already has a status, the change may have happened before
             // subscribing, so the handler runs once by hand.
-            if (RexApi.ConnectionChecker.CurrentStatus != ConnectionStatus.NotInitialized)
+            if (RexApi.ConnectionChecker.CurrentStatus != RexConnectionChecker.Status.NotInitialized)
                 OnStartOrConnectionChanged(RexApi.ConnectionChecker.IsConnected);
         });
     }
