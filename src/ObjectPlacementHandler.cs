@@ -104,14 +104,14 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         else if (WebApiConnection.RexApi.UserAuthToken.CanSaveFileTransform)
         {
             replaceAnchor = false;
-            fileTransformMode = firstPlacement ? ObjectPlacement.FileTransformationMode.FirstCreation : ObjectPlacement.FileTransformationMode.NewTransformation;
+            fileTransformMode = firstPlacement ? ObjectPlacement.FileTransformationMode.UpdateAndResetScale : ObjectPlacement.FileTransformationMode.UpdatePositionAndRotation;
         }
         else
         {
             // Users who cannot save file transforms get their anchor replaced on every placement
             // instead.
             replaceAnchor = true;
-            fileTransformMode = firstPlacement ? ObjectPlacement.FileTransformationMode.FirstCreation : ObjectPlacement.FileTransformationMode.NewTransformation;
+            fileTransformMode = firstPlacement ? ObjectPlacement.FileTransformationMode.UpdateAndResetScale : ObjectPlacement.FileTransformationMode.UpdatePositionAndRotation;
         }
 
         objectPlacement.PrepareSnappingPlacement(currentlySelectedObject, firstPlacement);

@@ -85,7 +85,7 @@ public class RexProjectFileObject : MonoBehaviour
         webRequest = WebApiConnection.RexApi.DownloadFile(ProjectFile.Links.FileDownload.Href,
         (rexWebRequest, data) =>
         {
-            Debug.Log("Got " + data.Length + " bytes");
+            Debug.Log("Got " + data?.Length + " bytes");
 
             InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadFinished(projectFileObject: this);
 

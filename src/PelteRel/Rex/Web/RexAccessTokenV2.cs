@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using UnityEngine;
 using JWT.Builder;
+using JWT.Algorithms;
 
 namespace PelteRel.Rex.Web
 {
@@ -131,7 +132,7 @@ namespace PelteRel.Rex.Web
         {
             if (rexUserJWT != null) return;
 
-            rexUserJWT = new JwtBuilder().Decode<RexJsonWebTokenV2>(AccessToken);
+            rexUserJWT = new JwtBuilder().WithAlgorithm(new HMACSHA256Algorithm()).Decode<RexJsonWebTokenV2>(AccessToken);
 
             // Admins get unlimited access
             isAdmin = false;

@@ -408,7 +408,7 @@ namespace PelteRel.Rex.Web
             }
 
             // Runs for HTTP errors too. OnRequestResponse does the classifying.
-            request.OnDataFetched();
+            if (!request.IsCancelled) request.OnDataFetched(); // Cancel has already reported
         }
 
         public void OnRefreshToken(RexAccessTokenV2 token)

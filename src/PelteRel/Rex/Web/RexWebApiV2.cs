@@ -115,6 +115,14 @@ namespace PelteRel.Rex.Web
 
 		#endregion
 
+		public RexWebApiV2(string baseUrl)
+		{
+			RexBaseUrl = baseUrl;
+			JsonSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
+			CreateRequestController();
+			ConnectionChecker.Url = baseUrl;
+		}
+
 		#region RequestController
 
 		private RexRequestController requestController;
