@@ -296,7 +296,10 @@ namespace Host
         {
             var settings = menu.AddComponent<SettingsScreen>();
             var login = menu.AddComponent<SettingsScreenLogin>();
-            Set(settings, "versionNumber", Text(menu, "LabelVersion", "SubMenuSettings", "LabelVersion"));
+            Text(menu, "LabelVersion", "SubMenuSettings", "LabelVersion");
+            var version = Text(menu, "VersionNumber", null, null);
+            version.text = "%VERSION_NR%";
+            Set(settings, "versionNumber", version);
             var languages = Add<TMP_Dropdown>(menu, "LanguageDropdown").gameObject.AddComponent<LanguageDropdown>();
             languages.GetComponent<TMP_Dropdown>().onValueChanged.AddListener(languages.OnLanguageChanged);
 

@@ -81,7 +81,6 @@ namespace Viewer.Tests
                     var settings = Loc.CurrentLocalization.SubMenuSettings;
                     Assert.Contains("%SIZE%", settings.ButtonDeleteCache);
                     Assert.Contains("%USERNAME%", settings.LabelLoggedInAs);
-                    Assert.Contains("%VERSION_NR%", settings.LabelVersion);
                 }
             }
             finally

@@ -33,6 +33,8 @@ namespace PelteRel.Rex.Web
 		{
 			while (true)
 			{
+				// The first probe waits too, so that the scenes loaded at start are listening.
+				yield return new WaitForSeconds(checkIntervalSeconds);
 				if (!string.IsNullOrEmpty(Url))
 				{
 					using (var request = UnityWebRequest.Get(Url))
@@ -42,8 +44,6 @@ namespace PelteRel.Rex.Web
 						SetStatus(request.responseCode != 0 ? Status.Online : Status.Offline);
 					}
 				}
-
-				yield return new WaitForSeconds(checkIntervalSeconds);
 			}
 		}
 
