@@ -250,9 +250,6 @@ public class QRScanController : MonoBehaviour
         {
             Debug.Log("HasFileTransform: " + scannedReferenceHasFileTransform);
             HandleQRCode(qrBounds, qrContent, scannedReferenceHasFileTransform);
-            // Clearing the content means the next scan of the same tag sends a fresh request
-            // instead of placing again.
-            detectedQRContent = string.Empty;
         }
     }
 
