@@ -61,9 +61,9 @@ public class RexReferenceLoader : InstancedMonoBehaviour<RexReferenceLoader>
 
     private void CancelAllWebRequests()
     {
-        // The list is cleared only after the loop, because removing entries while iterating would
-        // throw.
-        foreach (var rexWebRequest in rexWebRequests)
+        // The loop runs over a copy and the list is cleared after it, because a cancelled child
+        // request's callback removes its entry and removing while iterating would throw.
+        foreach (var rexWebRequest in rexWebRequests.ToArray())
         {
             rexWebRequest.Cancel();
         }
