@@ -90,13 +90,13 @@ public class UnityDeeplinkListener : InstancedMonoBehaviour<UnityDeeplinkListene
     {
         EventManager.StopListeningInt(LoginEvents.LoginStateChanged.GetEventID(), HandleLogin);
 
-        // Only links starting with the QR prefix are accepted; otherwise an error toast is shown
-        // and QR scanning is turned back on.
+        // Only links starting with the QR prefix are accepted; otherwise QR scanning is turned
+        // back on and then the error toast is shown, so the scanning toast does not replace it.
         if (!deeplink.StartsWith(AppConfiguration.QRPrefix, System.StringComparison.Ordinal))
         {
-            Toast.ShowError(Localization.Instance.CurrentLocalization.ToastErrors.InvalidLink);
             Debug.Log(name + " Invalid link " + deeplink);
             EventManager.TriggerEvent(QRScanningEvents.QRScanningSetActive.GetEventID(), true);
+            Toast.ShowError(Localization.Instance.CurrentLocalization.ToastErrors.InvalidLink);
         }
         else
         {
