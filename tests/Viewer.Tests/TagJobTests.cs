@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Viewer.Tests
+{
+    [Collection("Engine")]
+    public class TagJobTests
+    {
+        private const string Tag = "https://rex.rexserver.example/rex-gateway/api/v2/rexReferences/";
+        private const string OtherLink = "https://example.com/not/a/rex/reference/link/at/all";
+
+        /// <summary>The camera sees a QR code of the text in the middle of a screen-sized (1080x1920) image.</summary>
+        private static void CameraSees(string text)
+        {
+            // 16 pixels a module: 4 in the quarter-size image the scanner reads.
+            const int width = 1080, height = 1920, module = 16;
+            var code = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 0, 0);
+            var pixels = new byte[width * height];
+            Array.Fill(pixels, (byte)255);
+            int left = (width - code.Width * module) / 2, top = (height - code.Height * module) / 2;
+            for (int y = 0; y < code.Height * module; y++)
+            {
+                for (int x = 0; x < code.Width * module; x++)
+                {
+                    if (code[x / module, y / module]) pixels[(top + y) * width + left + x] = 0;
+                }
+            }
+            var path = Path.GetTempFileName();
+            using (var file = File.Create(path))
+            {
+                new StbImageWriteSharp.ImageWriter().WritePng(pixels, width, height, StbImageWriteSharp.ColorComponents.Grey, file);
+            }
+            Player.Do("camera " + path);
+            File.Delete(path);
+        }
+
+        private static void StartSignedIn(string platform)
+        {
+            Player.Start(platform);
+            // The guest sign-in that follows the first connection check would clear the password field.
+            Engine.RunUntil(() => WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.PromoLoggedIn, 10);
+            Player.Do("click ButtonFirstScanTag", "click ButtonMenu", "click ButtonSettings",
+                "type InputUsername anna", "type InputPassword anna-pass", "click ButtonLogin");
+            Assert.True(Player.Sees("Logged in as Anna Berger"), Player.Screen);
+            Player.Do("click ButtonBack", "click ButtonMenu");
+        }
+
+        private static bool PlaneShown => UnityEngine.Object.FindObjectOfType<TogglePlanesOnTrackingStateChange>().GetComponent<MeshRenderer>().enabled;
+
+        [Fact]
+        public void ScannedTagIsAnchoredOnThePlaneAndAddedToTheHistory()
+        {
+            StartSignedIn("android");
+            CameraSees(OtherLink);
+            Assert.True(Player.Sees("This is not a valid Rex tag."));
+            CameraSees(Tag + "101");
+            // The floor lies 1.4 m below the camera; the reference's file transformation is kept.
+            Assert.True(Player.Sees("Office [OFF-1] at (0.50, -1.40, 1.65) rotation (0.00, 315.00, 0.00)"));
+            Player.Do("camera none", "click ButtonMenu", "click ButtonRexTagHistory");
+            Assert.Contains("[Office] ButtonOpenTag", Player.Screen);
+        }
+
+        [Fact]
+        public void WithoutAPlaneHitTheScanAsksToWaitLongerOrPlaceWithoutAnchor()
+        {
+            StartSignedIn("android");
+            Player.Do("tracking off");
+            CameraSees(Tag + "101");
+            Assert.True(Player.Sees("Please detect a surface first."));
+            Assert.True(Player.Sees("No surface found yet."));
+            Player.Do("click ButtonWait", "wait 6");
+            Assert.DoesNotContain("No surface found yet.", Player.Screen);
+            Player.Do("tracking on");
+            Assert.True(Player.Sees("Office [OFF-1] at (0.50, -1.40, 1.65)"));
+
+            Player.Do("tracking off", "click ButtonMenu", "click ButtonScanTag");
+            Assert.True(Player.Sees("No surface found yet."));
+            Player.Do("click ButtonPlaceWithoutAnchor");
+            Assert.True(Player.Sees("Showing the model without an anchor."));
+            // The model is held in front of the camera until a tap places it.
+            Assert.True(Player.Sees("First Person Camera at"));
+            Assert.DoesNotContain("No surface found yet.", Player.Screen);
+        }
+
+        [Fact]
+        public void TagHistoryListsScansNewestFirstAndTapLoadsOneAgain()
+        {
+            StartSignedIn("linux");
+            CameraSees(Tag + "101");
+            // Without AR the model is shown directly.
+            Assert.True(Player.Sees("Floor colour"));
+            Player.Do("camera none", "click ButtonMenu", "click ButtonScanTag");
+            CameraSees(Tag + "103");
+            Assert.True(Player.Sees("Body colour"));
+
+            Player.Do("camera none", "click ButtonMenu", "click ButtonScanTag", "click ButtonMenu", "click ButtonRexTagHistory");
+            var screen = Player.Screen;
+            Assert.DoesNotContain("HALL-1", screen);
+            Assert.InRange(screen.IndexOf("[Machine Hall] ButtonOpenTag"), 0, screen.IndexOf("[Office] ButtonOpenTag"));
+            Player.Do("click ButtonOpenTag");
+            Assert.True(Player.Sees("Body colour"));
+        }
+
+        [Fact]
+        public void DeepLinkLoadsTheReferenceAfterSignInOtherLinksResumeScanning()
+        {
+            Player.Start();
+            Player.Do("click ButtonFirstScanTag");
+            Player.Start(keepData: true, deeplink: Tag + "111");
+            Assert.True(Player.Sees("Roof colour"));
+            Assert.DoesNotContain("QRScanline", Player.Screen);
+
+            Player.Do("deeplink " + OtherLink);
+            Assert.True(Player.Sees("This link is not valid."));
+            Assert.Contains("* QRScanline", Player.Screen);
+        }
+
+        [Fact]
+        public void PlaneHelpShowsAndPlanesHideWhileTrackingIsLost()
+        {
+            Player.Start("android");
+            Player.Do("click ButtonFirstScanTag");
+            Assert.True(PlaneShown);
+            Assert.DoesNotContain("Move your device slowly", Player.Screen);
+            Player.Do("tracking off");
+            Assert.Contains("Move your device slowly to detect a surface.", Player.Screen);
+            Assert.False(PlaneShown);
+            Player.Do("tracking on");
+            Assert.DoesNotContain("Move your device slowly", Player.Screen);
+            Assert.True(PlaneShown);
+        }
+    }
+}
