@@ -123,8 +123,10 @@ namespace Host
             photo.gameObject.AddComponent<DisableCanvasDuringPhoto>();
             Button(photo.gameObject, "ButtonPhoto", handler.OnButtonPhotoClick).gameObject.AddComponent<UIOrientationRotation>();
 
-            var toolbox = Canvas(arUI.gameObject, "Toolbox");
-            toolbox.gameObject.AddComponent<DisableCanvasDuringPhoto>();
+            // Hidden during a photo through a frame canvas: re-enabling the frame restores the toolbox's own state.
+            var photoFrame = Canvas(arUI.gameObject, "PhotoHidden");
+            photoFrame.gameObject.AddComponent<DisableCanvasDuringPhoto>();
+            var toolbox = Canvas(photoFrame.gameObject, "Toolbox");
             var uiToolbox = toolbox.gameObject.AddComponent<UIToolbox>();
             var scale = Button(toolbox.gameObject, "ButtonScaleMode", handler.OnButtonToggleScaleModeClick);
             var layers = Button(toolbox.gameObject, "ButtonModels", uiToolbox.OnModelsPerRefenrenceClick);
@@ -163,8 +165,8 @@ namespace Host
 
         private static void BuildSidebar(GameObject canvasRoot, UIHandler handler)
         {
+            // Closed whenever the photo button shows, so not hidden for a photo (re-enabling would open it).
             var sidebar = Canvas(canvasRoot, "Sidebar");
-            sidebar.gameObject.AddComponent<DisableCanvasDuringPhoto>();
             var uiSidebar = sidebar.gameObject.AddComponent<UIMenuSidebar>();
             var menuButton = Canvas(canvasRoot, "MenuButton");
             menuButton.gameObject.AddComponent<DisableCanvasDuringPhoto>();
