@@ -39,6 +39,9 @@ namespace Host
             settings.bundleVersion = 1;
             var console = Root("LunarConsole").AddComponent<LunarConsole>();
             Set(settings, "lunarConsole", console);
+            // Lean Touch gesture with a LeanFinger: lifting four fingers opens the console, as long as its object lives.
+            var openConsole = console.gameObject.AddComponent<OpenLunarConsole>();
+            LeanTouch.OnFingerUp += finger => { if (openConsole && LeanTouch.GetFingers().Count == 3) openConsole.OnGesture(finger); };
 
             var roots = new List<GameObject> { settingsRoot, console.gameObject };
             foreach (var (name, type) in new[] {
