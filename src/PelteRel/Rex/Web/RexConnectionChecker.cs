@@ -15,6 +15,7 @@ namespace PelteRel.Rex.Web
 
 		public delegate void ConnectionStatusChanged(bool isConnected);
 
+		private const float firstCheckDelaySeconds = 1f;
 		private const float checkIntervalSeconds = 3f;
 		private const int probeTimeoutSeconds = 5;
 
@@ -31,10 +32,10 @@ namespace PelteRel.Rex.Web
 
 		private IEnumerator Start()
 		{
+			// The first probe waits a moment, so that the scenes loaded at start are listening.
+			yield return new WaitForSeconds(firstCheckDelaySeconds);
 			while (true)
 			{
-				// The first probe waits too, so that the scenes loaded at start are listening.
-				yield return new WaitForSeconds(checkIntervalSeconds);
 				if (!string.IsNullOrEmpty(Url))
 				{
 					using (var request = UnityWebRequest.Get(Url))
@@ -44,6 +45,8 @@ namespace PelteRel.Rex.Web
 						SetStatus(request.responseCode != 0 ? Status.Online : Status.Offline);
 					}
 				}
+
+				yield return new WaitForSeconds(checkIntervalSeconds);
 			}
 		}
 
