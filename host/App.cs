@@ -42,8 +42,9 @@ namespace Host
             switch (parts[0])
             {
                 case "click":
-                    var button = Find<Button>(Arg(1), b => b.interactable);
-                    if (button == null) return "no clickable button " + Arg(1);
+                    // By object name, or by the label a person reads on it (list entries share one name).
+                    var button = Find<Button>(Arg(1), b => b.interactable) ?? Find<Button>(lastArg, b => b.interactable, true);
+                    if (button == null) return "no clickable button " + lastArg;
                     button.onClick.Invoke();
                     break;
                 case "type":
@@ -106,9 +107,10 @@ namespace Host
         }
 
         /// <summary>The named UI element a finger could reach: active, usable and on a shown canvas.</summary>
-        public static T Find<T>(string name, Func<T, bool> usable) where T : Component
+        public static T Find<T>(string name, Func<T, bool> usable, bool byLabel = false) where T : Component
         {
-            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name && usable(c) && IsShown(c.gameObject));
+            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => (byLabel ? c.GetComponentInChildren<TextMeshProUGUI>()?.text : c.name) == name
+                && usable(c) && IsShown(c.gameObject));
         }
 
         public static bool IsShown(GameObject go)
