@@ -19,7 +19,8 @@ namespace Viewer.Tests
         private static void Open(string platform, string user = null, string overlayButton = "ButtonFirstScanTag")
         {
             Player.Start(platform);
-            Assert.True(Engine.RunUntil(() => WebApiConnection.RexApi.IsLoggedIn, 10f));
+            // The whole guest sign-in: its late answer would otherwise replace a user's sign-in.
+            Assert.True(Engine.RunUntil(() => WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.PromoLoggedIn, 10f));
             Player.Do("click " + overlayButton);
             if (user != null)
             {
