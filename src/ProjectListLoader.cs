@@ -172,19 +172,12 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
 
     private void ShowProjectList(bool loggedIn, bool isConnected)
     {
-        // Clearing also cancels pending requests, so a result from an older request cannot add
-        // rows after a state change.
+        // Clearing also cancels pending requests and the delayed refresh, so a result from an
+        // older request cannot add rows after a state change.
         ClearProjectsList();
 
         if (isConnected)
         {
-            // Only one delayed refresh runs at a time; a newer login or connection change replaces
-            // it.
-            if (refreshCoroutine != null)
-            {
-                StopCoroutine(refreshCoroutine);
-            }
-
             refreshCoroutine = StartCoroutine(RefreshListWithTimeDelay(loggedIn));
         }
         else
@@ -259,6 +252,13 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
     private void ClearProjectsList()
     {
         CancelAllWebRequests();
+
+        // Only one delayed refresh runs at a time; a newer login, connection change or reload
+        // replaces it.
+        if (refreshCoroutine != null)
+        {
+            StopCoroutine(refreshCoroutine);
+        }
 
         foreach (var entry in listEntries)
         {
