@@ -59,7 +59,7 @@ public class FilterPopup : MonoBehaviour
         else
         {
             //do not store toggle state, just treat as active when logged out
-            toggleDemoModel.isOn = true;
+            toggleDemoModel.SetIsOnWithoutNotify(true);
             toggleDemoModel.interactable = false;
         }
     }

@@ -142,14 +142,16 @@ namespace UnityEngine.UI
             set => Set(value);
         }
 
-        private void Set(bool value)
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        private void Set(bool value, bool sendCallback = true)
         {
             if (m_IsOn == value) return;
             bool grouped = m_Group != null && m_Group.isActiveAndEnabled && IsActive();
             if (!value && grouped && !m_Group.allowSwitchOff && !m_Group.AnyOtherOn(this)) return;
             m_IsOn = value;
             if (value && grouped) m_Group.NotifyToggleOn(this);
-            onValueChanged.Invoke(m_IsOn);
+            if (sendCallback) onValueChanged.Invoke(m_IsOn);
         }
     }
 
