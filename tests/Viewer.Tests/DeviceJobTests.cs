@@ -20,7 +20,7 @@ namespace Viewer.Tests
         public void PhotoFlashesHidesTheUiAndSavesAJpgTurnedToTheDevice()
         {
             Player.Start();
-            SignedInAsGuest();
+            Player.SignedInAsGuest();
             Player.Do("click ButtonFirstScanTag");
             var before = Player.Screen;
             var shutter = Object.FindObjectOfType<CapturePhoto>().GetComponent<AudioSource>();
@@ -65,17 +65,16 @@ namespace Viewer.Tests
         public void OfflineShowsTheIndicatorTheCachedProjectAndNoUncachedModel()
         {
             Player.Start();
-            SignedInAsGuest();
+            Player.SignedInAsGuest();
             Assert.DoesNotContain("ConnectionIndicator", Player.Screen);
-            Player.Do("click ButtonFirstScanTag", "click ButtonMenu", "click ButtonSettings",
-                "type InputUsername anna", "type InputPassword anna-pass", "click ButtonLogin");
-            Assert.True(Player.Sees("Anna Berger"));
-            Player.Do("click ButtonBack", "click ButtonProjects");
+            Player.Do("click ButtonFirstScanTag", "click ButtonMenu");
+            Player.SignIn("anna");
+            Player.Do("click ButtonProjects");
             Assert.True(Player.Sees("[Private Archive]"));
             Open("Private Archive");
             Assert.True(Player.Sees("Floor colour"));
             var online = Environment.GetEnvironmentVariable("UNITY_HOST_OVERRIDES");
-            Environment.SetEnvironmentVariable("UNITY_HOST_OVERRIDES", "rex.rexserver.example=http://127.0.0.1:" + ClosedPort());
+            Environment.SetEnvironmentVariable("UNITY_HOST_OVERRIDES", "rex.rexserver.example=http://127.0.0.1:" + Player.FreePort());
             try
             {
                 Assert.True(Player.Sees("* ConnectionIndicator"));
@@ -104,7 +103,7 @@ namespace Viewer.Tests
         public void TurningTheDeviceTurnsTheButtonsAndTheDragThatTurnsTheModel()
         {
             Player.Start("android");
-            SignedInAsGuest();
+            Player.SignedInAsGuest();
             Player.Do("click ButtonLoadDemo");
             Assert.True(Player.Sees("Roof colour"));
             // Place, select, turn to landscape, then lay the phone flat (which keeps landscape).
@@ -140,19 +139,6 @@ namespace Viewer.Tests
         {
             Object.FindObjectsOfType<Button>().Single(b => b.name == "ButtonOpenProject" && b.GetComponentInChildren<TextMeshProUGUI>().text == project).onClick.Invoke();
             Player.Do("wait 0.1");
-        }
-
-        private static void SignedInAsGuest()
-        {
-            Assert.True(Engine.RunUntil(() => WebApiConnection.Instance?.LoginStatus == WebApiConnection.LoginStates.PromoLoggedIn, 10f));
-        }
-
-        private static int ClosedPort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            socket.Stop();
-            return ((IPEndPoint)socket.LocalEndpoint).Port;
         }
 
         private static string[] Photos() =>

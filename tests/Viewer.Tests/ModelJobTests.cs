@@ -19,14 +19,13 @@ namespace Viewer.Tests
         private static void Open(string platform, string user = null, string overlayButton = "ButtonFirstScanTag")
         {
             Player.Start(platform);
-            // The whole guest sign-in: its late answer would otherwise replace a user's sign-in.
-            Assert.True(Engine.RunUntil(() => WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.PromoLoggedIn, 10f));
+            Player.SignedInAsGuest();
             Player.Do("click " + overlayButton);
             if (user != null)
             {
-                Player.Do("click ButtonMenu", "click ButtonSettings", "type InputUsername " + user, "type InputPassword " + user + "-pass", "click ButtonLogin");
-                Assert.True(Player.Sees("Logged in as"));
-                Player.Do("click ButtonBack", "click ButtonProjects");
+                Player.Do("click ButtonMenu");
+                Player.SignIn(user);
+                Player.Do("click ButtonProjects");
             }
         }
 
@@ -160,14 +159,8 @@ namespace Viewer.Tests
         {
             // A signed-in user scans a tag and selects its model: only the licence item would show the button.
             Open("android", "anna");
-            var w = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 540, Height = 960 } };
-            var tag = w.Write(Api + "rexReferences/103");
-            var png = Path.Combine(Player.DataPath, "tag.png");
-            using (var file = File.Create(png))
-            {
-                new StbImageWriteSharp.ImageWriter().WritePng(tag.Pixels, tag.Width, tag.Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, file);
-            }
-            Player.Do("click ButtonBack", "click ButtonMenu", "camera " + png);
+            Player.Do("click ButtonBack", "click ButtonMenu");
+            Player.CameraSees(Api + "rexReferences/103");
             Assert.True(Player.Sees("Legs colour"));
             Player.Do("camera none", "tap 540 960", "tap 540 960");
             Assert.Contains("[ButtonPlace]", Player.Screen);

@@ -25,10 +25,7 @@ namespace Viewer.Tests
 
         public ServerFixture()
         {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
+            int port = Player.FreePort();
             var build = Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location);
             var configuration = new DirectoryInfo(build).Parent.Name;
             var dll = Path.Combine(Player.RepoRoot, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
@@ -86,6 +83,55 @@ namespace Viewer.Tests
         public static bool Sees(string text, float seconds = 10f)
         {
             return Engine.RunUntil(() => App.Describe().Contains(text), seconds);
+        }
+
+        /// <summary>Waits for the guest sign-in that follows the first connection check (its late answer would replace a user's sign-in).</summary>
+        public static void SignedInAsGuest()
+        {
+            Assert.True(Engine.RunUntil(() => WebApiConnection.Instance?.LoginStatus == WebApiConnection.LoginStates.PromoLoggedIn, 10f));
+        }
+
+        /// <summary>Signs a user of the server's data in from the open sidebar's main menu, and goes back to it.</summary>
+        public static void SignIn(string user)
+        {
+            Do("click ButtonSettings", "type InputUsername " + user, "type InputPassword " + user + "-pass", "click ButtonLogin");
+            Assert.True(Sees("Logged in as"), Screen);
+            Do("click ButtonBack");
+        }
+
+        /// <summary>The camera sees a QR code of the text in the middle of a screen-sized (1080x1920) image.</summary>
+        public static void CameraSees(string text)
+        {
+            // 16 pixels a module: 4 in the quarter-size image the scanner reads.
+            const int width = 1080, height = 1920, module = 16;
+            var code = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 0, 0);
+            var pixels = new byte[width * height];
+            Array.Fill(pixels, (byte)255);
+            int left = (width - code.Width * module) / 2, top = (height - code.Height * module) / 2;
+            for (int y = 0; y < code.Height * module; y++)
+            {
+                for (int x = 0; x < code.Width * module; x++)
+                {
+                    if (code[x / module, y / module]) pixels[(top + y) * width + left + x] = 0;
+                }
+            }
+            var path = Path.GetTempFileName();
+            using (var file = File.Create(path))
+            {
+                new StbImageWriteSharp.ImageWriter().WritePng(pixels, width, height, StbImageWriteSharp.ColorComponents.Grey, file);
+            }
+            Do("camera " + path);
+            File.Delete(path);
+        }
+
+        /// <summary>A loopback port nothing listens on.</summary>
+        public static int FreePort()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
         }
 
         private static string FindRepoRoot()

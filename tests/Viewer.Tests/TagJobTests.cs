@@ -11,40 +11,13 @@ namespace Viewer.Tests
         private const string Tag = "https://rex.rexserver.example/rex-gateway/api/v2/rexReferences/";
         private const string OtherLink = "https://example.com/not/a/rex/reference/link/at/all";
 
-        /// <summary>The camera sees a QR code of the text in the middle of a screen-sized (1080x1920) image.</summary>
-        private static void CameraSees(string text)
-        {
-            // 16 pixels a module: 4 in the quarter-size image the scanner reads.
-            const int width = 1080, height = 1920, module = 16;
-            var code = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 0, 0);
-            var pixels = new byte[width * height];
-            Array.Fill(pixels, (byte)255);
-            int left = (width - code.Width * module) / 2, top = (height - code.Height * module) / 2;
-            for (int y = 0; y < code.Height * module; y++)
-            {
-                for (int x = 0; x < code.Width * module; x++)
-                {
-                    if (code[x / module, y / module]) pixels[(top + y) * width + left + x] = 0;
-                }
-            }
-            var path = Path.GetTempFileName();
-            using (var file = File.Create(path))
-            {
-                new StbImageWriteSharp.ImageWriter().WritePng(pixels, width, height, StbImageWriteSharp.ColorComponents.Grey, file);
-            }
-            Player.Do("camera " + path);
-            File.Delete(path);
-        }
-
         private static void StartSignedIn(string platform)
         {
             Player.Start(platform);
-            // The guest sign-in that follows the first connection check would clear the password field.
-            Engine.RunUntil(() => WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.PromoLoggedIn, 10);
-            Player.Do("click ButtonFirstScanTag", "click ButtonMenu", "click ButtonSettings",
-                "type InputUsername anna", "type InputPassword anna-pass", "click ButtonLogin");
-            Assert.True(Player.Sees("Logged in as Anna Berger"), Player.Screen);
-            Player.Do("click ButtonBack", "click ButtonMenu");
+            Player.SignedInAsGuest();
+            Player.Do("click ButtonFirstScanTag", "click ButtonMenu");
+            Player.SignIn("anna");
+            Player.Do("click ButtonMenu");
         }
 
         private static bool PlaneShown => UnityEngine.Object.FindObjectOfType<TogglePlanesOnTrackingStateChange>().GetComponent<MeshRenderer>().enabled;
@@ -53,9 +26,9 @@ namespace Viewer.Tests
         public void ScannedTagIsAnchoredOnThePlaneAndAddedToTheHistory()
         {
             StartSignedIn("android");
-            CameraSees(OtherLink);
+            Player.CameraSees(OtherLink);
             Assert.True(Player.Sees("This is not a valid Rex tag."));
-            CameraSees(Tag + "101");
+            Player.CameraSees(Tag + "101");
             // The floor lies 1.4 m below the camera; the reference's file transformation is kept.
             Assert.True(Player.Sees("Office [OFF-1] at (0.50, -1.40, 1.65) rotation (0.00, 315.00, 0.00)"));
             Player.Do("camera none", "click ButtonMenu", "click ButtonRexTagHistory");
@@ -67,7 +40,7 @@ namespace Viewer.Tests
         {
             StartSignedIn("android");
             Player.Do("tracking off");
-            CameraSees(Tag + "101");
+            Player.CameraSees(Tag + "101");
             Assert.True(Player.Sees("Please detect a surface first."));
             Assert.True(Player.Sees("No surface found yet."));
             Player.Do("click ButtonWait", "wait 6");
@@ -88,11 +61,11 @@ namespace Viewer.Tests
         public void TagHistoryListsScansNewestFirstAndTapLoadsOneAgain()
         {
             StartSignedIn("linux");
-            CameraSees(Tag + "101");
+            Player.CameraSees(Tag + "101");
             // Without AR the model is shown directly.
             Assert.True(Player.Sees("Floor colour"));
             Player.Do("camera none", "click ButtonMenu", "click ButtonScanTag");
-            CameraSees(Tag + "103");
+            Player.CameraSees(Tag + "103");
             Assert.True(Player.Sees("Body colour"));
 
             Player.Do("camera none", "click ButtonMenu", "click ButtonScanTag", "click ButtonMenu", "click ButtonRexTagHistory");

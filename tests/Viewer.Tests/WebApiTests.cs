@@ -38,21 +38,12 @@ namespace Viewer.Tests
                     ? new object[0] : new object[] { new { key = "positionProjectFile", valueBoolean = positionProjectFile } } })
                 .Encode();
 
-        private static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
-        }
-
         /// <summary>Answers the token request with a token and every other request with a user; keeps the URLs asked for.</summary>
         private sealed class LoopbackApi : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
             public readonly List<string> Urls = new List<string>();
-            public readonly string BaseUrl = "http://127.0.0.1:" + FreePort();
+            public readonly string BaseUrl = "http://127.0.0.1:" + Player.FreePort();
 
             public LoopbackApi(string accessToken)
             {
@@ -112,7 +103,7 @@ namespace Viewer.Tests
         public void ResourcesNeedSignInAndComeFromTheJsonCacheOffline()
         {
             Engine.Reset();
-            var api = new RexWebApiV2("http://127.0.0.1:" + FreePort());
+            var api = new RexWebApiV2("http://127.0.0.1:" + Player.FreePort());
             string url = api.RexBaseUrl + "/rex-gateway/api/v2/projects/7";
             var code = RexApiResponseCode.NotFinishedYet;
             api.GetRexResource<RexProjectV2>(url, (request, project) => code = request.ResponseCode);
