@@ -44,27 +44,27 @@ namespace Host
                 case "click":
                     // By object name, or by the label a person reads on it (list entries share one name).
                     var button = Find<Button>(Arg(1), b => b.interactable) ?? Find<Button>(lastArg, b => b.interactable, true);
-                    if (button == null) return "no clickable button " + lastArg;
+                    if (button == null) return "no clickable button " + lastArg + "\n";
                     button.onClick.Invoke();
                     break;
                 case "type":
                     var input = Find<TMP_InputField>(Arg(1), i => i.interactable);
-                    if (input == null) return "no input field " + Arg(1);
+                    if (input == null) return "no input field " + Arg(1) + "\n";
                     input.text = parts.Length > 2 ? parts[2] : "";
                     break;
                 case "toggle":
                     var toggle = Find<Toggle>(Arg(1), t => t.interactable);
-                    if (toggle == null) return "no usable toggle " + Arg(1);
+                    if (toggle == null) return "no usable toggle " + Arg(1) + "\n";
                     toggle.isOn = Arg(2) == "on";
                     break;
                 case "dropdown":
                     var dropdown = Find<TMP_Dropdown>(Arg(1), d => d.interactable);
-                    if (dropdown == null) return "no dropdown " + Arg(1);
+                    if (dropdown == null) return "no dropdown " + Arg(1) + "\n";
                     dropdown.value = (int)Number(2);
                     break;
                 case "slider":
                     var slider = Find<Slider>(Arg(1), s => s.interactable);
-                    if (slider == null) return "no slider " + Arg(1);
+                    if (slider == null) return "no slider " + Arg(1) + "\n";
                     slider.value = Number(2);
                     break;
                 case "key":
@@ -100,7 +100,7 @@ namespace Host
                     result = Describe();
                     break;
                 default:
-                    return "unknown command " + parts[0];
+                    return "unknown command " + parts[0] + "\n";
             }
             Engine.RunFrames(2);
             return result;
