@@ -13,8 +13,8 @@ builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull);
 var app = builder.Build();
 
-var store = new Store(builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"));
-var tokens = new Tokens(RandomNumberGenerator.GetBytes(32), builder.Configuration.GetValue("tokenLifetime", 3600));
+var store = new Store(Path.Combine(AppContext.BaseDirectory, "data"));
+var tokens = new Tokens(RandomNumberGenerator.GetBytes(32), 3600);
 
 static IResult Error(int status, string error, string description) =>
     Results.Json(new { error, error_description = description }, statusCode: status);

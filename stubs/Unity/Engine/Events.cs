@@ -23,8 +23,6 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate call) => m_Calls.RemoveAll(c => c.Equals(call));
 
         protected Delegate[] Calls => m_Calls.ToArray();
-
-        public void RemoveAllListeners() => m_Calls.Clear();
     }
 
     [Serializable]

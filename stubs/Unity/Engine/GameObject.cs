@@ -231,8 +231,6 @@ namespace UnityEngine
 
         #region Finding
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (Object o in Engine.FindAll(typeof(GameObject), false))
@@ -316,7 +314,5 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
 
         public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -177,17 +177,8 @@ namespace UnityEngine
     {
     }
 
-    public sealed class AudioClip : Object
-    {
-        public float length { get; private set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
-    }
-
     public sealed class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
 
         // How often Play was called; the stand-in makes no sound.
         public int PlayCount { get; private set; }

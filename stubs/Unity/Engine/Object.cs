@@ -12,15 +12,12 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool destroyed;
         [NonSerialized] private string m_Name = "";
-        [NonSerialized] private readonly int m_InstanceID = IdSource.Next();
 
         public virtual string name
         {
             get => m_Name;
             set => m_Name = value;
         }
-
-        public int GetInstanceID() => m_InstanceID;
 
         internal static bool Alive(Object o) => !(o is null) && !o.destroyed;
 
@@ -56,11 +53,6 @@ namespace UnityEngine
             if (Alive(obj)) Engine.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (Alive(obj)) Engine.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -81,12 +73,6 @@ namespace UnityEngine
             var list = new List<T>();
             foreach (Object o in Engine.FindAll(typeof(T), false)) list.Add((T)o);
             return list.ToArray();
-        }
-
-        private static class IdSource
-        {
-            private static int next;
-            public static int Next() => System.Threading.Interlocked.Increment(ref next);
         }
     }
 

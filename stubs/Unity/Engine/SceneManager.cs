@@ -27,7 +27,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
         public int handle => data?.handle ?? 0;
-        public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : Engine.Roots(data).ToArray();
 
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;

@@ -49,7 +49,6 @@ namespace UnityEngine.Networking
         public long responseCode => Interlocked.Read(ref code);
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError => responseCode >= 400;
 
         private UnityWebRequest(string url, string method, HttpContent content)
         {

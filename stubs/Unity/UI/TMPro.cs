@@ -90,18 +90,5 @@ namespace TMPro
             OptionData shown = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
             if (captionText != null) captionText.text = shown?.text ?? "";
         }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> newOptions)
-        {
-            foreach (string s in newOptions) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
     }
 }

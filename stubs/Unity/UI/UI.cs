@@ -15,8 +15,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public class Sprite : Object
@@ -177,8 +175,6 @@ namespace UnityEngine.UI
                 if (other != toggle && other.isOn) other.isOn = false;
             }
         }
-
-        public bool AnyTogglesOn() => m_Toggles.Exists(t => t.isOn);
     }
 
     public class Slider : Selectable
