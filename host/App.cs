@@ -145,7 +145,7 @@ namespace Host
             foreach (var container in UnityEngine.Object.FindObjectsOfType<FileTransformationContainer>())
             {
                 var t = container.transform;
-                text.AppendLine("  " + t.parent.name + " at " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale));
+                text.AppendLine("  " + (container.RexReference ? container.RexReference.name : t.parent.name) + " at " + Format(t.position) + " rotation " + Format(t.eulerAngles) + " scale " + Format(t.lossyScale));
                 foreach (var file in container.ProjectFileList)
                 {
                     foreach (var mesh in file.GetComponentsInChildren<MeshFilter>())
