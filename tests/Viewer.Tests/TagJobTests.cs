@@ -53,7 +53,7 @@ namespace Viewer.Tests
             Player.Do("click ButtonPlaceWithoutAnchor");
             Assert.True(Player.Sees("Showing the model without an anchor."));
             // The model is held in front of the camera until a tap places it.
-            Assert.True(Player.Sees("First Person Camera at"));
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<FileTransformationContainer>()?.transform.parent == Camera.main.transform, 10f));
             Assert.DoesNotContain("No surface found yet.", Player.Screen);
         }
 
