@@ -29,9 +29,6 @@ namespace UnityEngine.XR.iOS
     public struct ARPlaneAnchor
     {
         public string identifier;
-        /// <summary>World position of the plane's centre.</summary>
-        public Vector3 center;
-        public Vector3 extent;
     }
 
     public enum ARTrackingState { ARTrackingStateNotAvailable, ARTrackingStateLimited, ARTrackingStateNormal }
@@ -94,7 +91,7 @@ namespace UnityEngine.XR.iOS
 
         internal static void RaisePlane(DetectedPlane plane, bool added)
         {
-            var anchor = new ARPlaneAnchor { identifier = plane.Id, center = plane.CenterPose.position, extent = new Vector3(ARDevice.PlaneSize, 0f, ARDevice.PlaneSize) };
+            var anchor = new ARPlaneAnchor { identifier = plane.Id };
             if (added) ARAnchorAddedEvent?.Invoke(anchor);
             else ARAnchorRemovedEvent?.Invoke(anchor);
         }
