@@ -101,7 +101,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
             replaceAnchor = false;
             fileTransformMode = ObjectPlacement.FileTransformationMode.UpdatePositionAndRotation;
         }
-        else if (WebApiConnection.RexApi.UserAuthToken.CanSaveFileTransform)
+        else if (WebApiConnection.RexApi.UserAuthToken?.CanSaveFileTransform == true)
         {
             replaceAnchor = false;
             fileTransformMode = firstPlacement ? ObjectPlacement.FileTransformationMode.UpdateAndResetScale : ObjectPlacement.FileTransformationMode.UpdatePositionAndRotation;
@@ -285,7 +285,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
             fixedAnchor = true;
 
             //Use every marker as fixed marker if user can not save file transforms
-            if (!WebApiConnection.RexApi.UserAuthToken.CanSaveFileTransform)
+            if (WebApiConnection.RexApi.UserAuthToken?.CanSaveFileTransform != true)
             {
                 // Marks the first placement done so later placements use NewTransformation and no
                 // first-placement reset.

@@ -280,7 +280,7 @@ public class QRScanController : MonoBehaviour
     {
         // In non-ar mode continue without plane and file transform permission
         if (ARChecker.ARMode != RexARSupportMode.NoARSupport
-            && (hasFileTransformation || WebApiConnection.RexApi.UserAuthToken.CanSaveFileTransform))
+            && (hasFileTransformation || WebApiConnection.RexApi.UserAuthToken?.CanSaveFileTransform == true))
         {
             // The timer expired without a successful placement, so the user is asked whether to
             // keep waiting or show the model unanchored.

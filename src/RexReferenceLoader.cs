@@ -193,7 +193,7 @@ public class RexReferenceLoader : InstancedMonoBehaviour<RexReferenceLoader>
 
             // show error if not OK and stop
             OnReferenceFetched(rexWebRequest.ResponseCode, reference, useFileTransformation || 
-                                                                      (WebApiConnection.RexApi.UserAuthToken.CanSaveFileTransform && scannedQRCode));
+                                                                      (WebApiConnection.RexApi.UserAuthToken?.CanSaveFileTransform == true && scannedQRCode));
 
             // if everything was okay and only if the reference was scanned, add it to cache
             if (rexWebRequest.ResponseCode == RexApiResponseCode.OK)

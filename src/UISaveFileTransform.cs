@@ -41,7 +41,7 @@ public class UISaveFileTransform : MonoBehaviour
                         canvasController.SetCanvasEnabled(false);
                         // The permission is taken from the login token; without it no events are
                         // subscribed, so the button never appears.
-                        userCanSaveFileTransform = WebApiConnection.RexApi.UserAuthToken.CanSaveFileTransform;
+                        userCanSaveFileTransform = WebApiConnection.RexApi.UserAuthToken?.CanSaveFileTransform == true;
 
                         if (userCanSaveFileTransform)
                         {

@@ -105,14 +105,20 @@ namespace Viewer.Tests
             SignIn("anna", "anna-pass");
             Assert.True(Player.Sees("Logged in as Anna Berger"), Player.Screen);
             StartAtProjects(keepData: true, first: "[Office Building]");
+            OpenAProject();
+            Assert.True(Player.Sees("[ButtonTransparency]"), Player.Screen);
 
             var online = Environment.GetEnvironmentVariable("UNITY_HOST_OVERRIDES");
             try
             {
                 Environment.SetEnvironmentVariable("UNITY_HOST_OVERRIDES", "rex.rexserver.example=http://127.0.0.1:9");
-                Player.Start(keepData: true);
+                Player.Start("android", keepData: true);
                 Do("click ButtonMenu", "click ButtonSettings");
                 Assert.True(Player.Sees("Logged in as Anna Berger"), Player.Screen);
+                // No token offline: the kept project is still placed in AR (no licence check throws).
+                Do("click ButtonBack", "click ButtonProjects");
+                OpenAProject();
+                Assert.True(Player.Sees("[ButtonTransparency]"), Player.Screen);
             }
             finally
             {
