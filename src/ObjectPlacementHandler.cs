@@ -58,6 +58,13 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
 
     public void StartFirstTimePlacement(FileTransformationContainer transformToPlace)
     {
+        // A later container of the same load (a child reference) stays with its parent reference
+        // instead of taking over the placement that is running.
+        if (placingModel)
+        {
+            return;
+        }
+
         firstPlacedTransform = transformToPlace;
         currentlySelectedObject = transformToPlace.gameObject;
 
@@ -116,8 +123,13 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
 
         objectPlacement.PrepareSnappingPlacement(currentlySelectedObject, firstPlacement);
         
-        // Paired with the unsubscribe in StopPlacingModels; starting twice without stopping
-        // subscribes twice and starts a second coroutine.
+        // Paired with the unsubscribe in StopPlacingModels; a start while placing (reset placement)
+        // keeps the one subscription and coroutine that run.
+        if (placingModel)
+        {
+            return;
+        }
+
         LeanTouch.OnFingerUp += OnLeanFingerUp;
 
         placingModel = true;
@@ -325,7 +337,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         {
             currentlySelectedObject = ObjectTransformationController.Instance.SelectedTransformationContainer.gameObject;
         }
-        else
+        else if (!placingModel)
         {
             currentlySelectedObject = null;
         }

@@ -109,6 +109,9 @@ namespace Viewer.Tests
             Assert.Equal(0f, model.eulerAngles.y, 1);
             Assert.True(model.localScale.x < size);
             Assert.DoesNotContain("[ButtonResetPlacement]", Player.Screen);
+            // The sidebar's deselect leaves the model that is being placed.
+            Player.Do("click ButtonMenu", "key escape", "tap 540 960", "tap 540 960");
+            Assert.Contains("[ButtonResetPlacement]", Player.Screen);
 
             // Without AR the model is selected at once; two fingers move it up, three on the ground.
             Open("linux", overlayButton: "ButtonLoadDemo");
