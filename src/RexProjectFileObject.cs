@@ -89,17 +89,18 @@ public class RexProjectFileObject : MonoBehaviour
 
             InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadFinished(projectFileObject: this);
 
-            // In both early returns the container is not notified and the status stays Loading, so
-            // the container's completion check never fires.
+            // A failed download counts as a failed file, so the container's completion check still
+            // fires.
             if (rexWebRequest.ResponseCode == RexApiResponseCode.NoConnection)
             {
                 Toast.ShowError(Localization.Instance.CurrentLocalization.ToastErrors.FileNotCached);
-                return;
             }
 
             if (rexWebRequest.ResponseCode != RexApiResponseCode.OK)
             {
                 Debug.Log("Failed to download REX file.");
+                ProjectFileStatus = ProjectFileLoadingStatus.Failed;
+                FileTransformationContainer.OnFileLoadingDone(false, this);
                 return;
             }
             

@@ -428,10 +428,15 @@ public class RexReferenceLoader : InstancedMonoBehaviour<RexReferenceLoader>
 
             fileObject.ProjectFile = projectFile;
             fileObject.FileTransformationContainer = fileTransformationContainer;
-            fileObject.LoadObjectFile();
         }
         // Called after all files are added, so the list contains every file in this reference.
         fileTransformationContainer.GenerateProjectFileList();
+
+        // Loaded only now, as a file that fails at once (offline) reports to the container's list.
+        foreach (var fileObject in fileTransformationContainer.ProjectFileList)
+        {
+            fileObject.LoadObjectFile();
+        }
     }
 
     // this function only gets triggered once, to cache the project, not each file

@@ -91,6 +91,7 @@ namespace Viewer.Tests
                 Player.Do("click ButtonMenu", "click ButtonProjects");
                 Open("Private Archive");
                 Assert.True(Player.Sees("This model is not available offline."));
+                Assert.DoesNotContain("== LoadingIndicator", Player.Screen);
             }
             finally
             {
