@@ -92,6 +92,8 @@ public class QRScanController : MonoBehaviour
         
         EventManager.StartListening(ARScreenEvents.NoPlaneFoundPromptButtonPressed.GetEventID(), (bool waitButtonPressed) =>
         {
+            showingNoPlanePrompt = false;
+
             if (waitButtonPressed)
             {
                 // After the prompt the longer wait time applies to all later restarts of the timer
@@ -286,6 +288,7 @@ public class QRScanController : MonoBehaviour
             // keep waiting or show the model unanchored.
             if (waitTimeExpired)
             {
+                showingNoPlanePrompt = true;
                 EventManager.TriggerEvent(ARScreenEvents.NoPlaneFoundPromptEnabled.GetEventID(), true);
                 return;
             }
