@@ -205,9 +205,13 @@ namespace Host
             {
                 line = "* " + t.name;
             }
+            else if (t.GetComponent<RawImage>() is RawImage modelImage && modelImage.enabled && t.GetComponent<ModelRenderingTransparencyChanged>())
+            {
+                line = "model image alpha " + modelImage.color.a.ToString("0.00", CultureInfo.InvariantCulture);
+            }
             if (line != null)
             {
-                text.Append(' ', depth * 2).AppendLine(line);
+                text.Append(' ', depth * 2).AppendLine(line + (t.GetComponent<UIOrientationRotation>() ? " z angle " + t.eulerAngles.z.ToString("0.00", CultureInfo.InvariantCulture) : ""));
                 if (!line.StartsWith("* "))
                 {
                     return;

@@ -31,7 +31,7 @@ namespace Viewer.Tests
             Assert.DoesNotContain("ButtonMenu", shot);
             Assert.Equal(1, shutter.PlayCount);
             Player.Do("wait 2");
-            Assert.Equal(before, Player.Screen);
+            Assert.Equal(before.Replace("z angle 0.00", "z angle 270.00"), Player.Screen);
             Player.Do("orientation portrait", "click ButtonPhoto", "wait 2");
             Assert.Equal(new[] { (1920, 1080), (1080, 1920) }, Photos().Select(JpegSize));
         }
@@ -110,6 +110,7 @@ namespace Viewer.Tests
             Player.Do("tap 540 960", "wait 1", "tap 540 960", "orientation landscapeleft", "wait 1", "orientation faceup", "wait 1");
             Assert.Contains("[ButtonPlace]", Player.Screen);
             Assert.Equal(new[] { 270f, 270f }, Object.FindObjectsOfType<UIOrientationRotation>().Select(r => MathF.Round(r.transform.eulerAngles.z)));
+            Assert.Contains("[ButtonMenu] ButtonMenu z angle 270.00", Player.Screen);
             Player.Do("drag 300 0");
             Assert.Contains("rotation (0.00, 0.00, 0.00)", Player.Screen);
             Player.Do("drag 0 300");

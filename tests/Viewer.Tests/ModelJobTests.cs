@@ -151,7 +151,7 @@ namespace Viewer.Tests
             Player.Do("click ButtonTransparency");
             Assert.Contains("SliderTransparency: 0.95", Player.Screen);
             Player.Do("slider SliderTransparency 0.4");
-            Assert.Equal(0.4f, image.color.a, 3);
+            Assert.Contains("model image alpha 0.40", Player.Screen);
         }
 
         [Fact]
