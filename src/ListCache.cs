@@ -136,6 +136,8 @@ public class ListCache<T> where T : class
         if (!File.Exists(finalPath))
         {
             Debug.Log("No file found at " + finalPath);
+            // A user without a file has no entries yet, so the last user's entries are dropped.
+            listCacheEntries.Clear();
             return false;
         }
 

@@ -74,6 +74,11 @@ namespace Viewer.Tests
             Assert.InRange(screen.IndexOf("[Machine Hall] ButtonOpenTag"), 0, screen.IndexOf("[Office] ButtonOpenTag"));
             Player.Do("click ButtonOpenTag");
             Assert.True(Player.Sees("Body colour"));
+            // ben, signed in after anna in the same run, has no history yet.
+            Player.Do("click ButtonMenu", "click ButtonSettings", "click ButtonLogout", "wait 1", "click ButtonMenu");
+            Player.SignIn("ben");
+            Player.Do("click ButtonRexTagHistory");
+            Assert.DoesNotContain("ButtonOpenTag", Player.Screen);
         }
 
         [Fact]
