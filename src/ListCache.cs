@@ -67,6 +67,7 @@ public class ListCache<T> where T : class
         // Clears the files of every user in the folder, not just the current one.
         isDirty = true;
         listCacheEntries.Clear();
+        TotalCachedFileSizeMB = 0;
         if (!Directory.Exists(WebApiConfiguration.HistoryCacheFolder))
         {
             return;
