@@ -2,6 +2,7 @@ using UnityEngine;
 using TMPro;
 using PelteRel.Rex.Utils;
 using PelteRel.Rex.EventMessaging;
+using PelteRel.Rex.Localization;
 
 /// <summary>
 /// Controlls some general things for the Settings Screen
@@ -27,6 +28,19 @@ public class SettingsScreen : MonoBehaviour
     {
         SetVersionNumber();
         GetComponent<CanvasController>().OnCanvasEnabled += OnCanvasEnabled;
+        // Subscribed after every Awake, so the label's LocalizationText sets the new template first.
+        Localization.Instance.OnLocalizationChanged += OnLocalizationChanged;
+    }
+
+    private void OnDestroy()
+    {
+        Localization.Instance.OnLocalizationChanged -= OnLocalizationChanged;
+    }
+
+    private void OnLocalizationChanged()
+    {
+        initCacheSize = null;
+        UpdateCacheSize();
     }
 
     private void OnCanvasEnabled(bool isEnabled)
@@ -52,8 +66,8 @@ public class SettingsScreen : MonoBehaviour
     {
         if (initCacheSize == null)
         {
-            // The first text is kept as a template so %SIZE% can be replaced again on later
-            // updates.
+            // The first text, and the first after a language change, is kept as a template so
+            // %SIZE% can be replaced again on later updates.
             initCacheSize = cacheSize.text;
         }
 

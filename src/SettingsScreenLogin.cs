@@ -1,6 +1,7 @@
 using UnityEngine;
 using TMPro;
 using PelteRel.Rex.EventMessaging;
+using PelteRel.Rex.Localization;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
 
@@ -51,6 +52,23 @@ public class SettingsScreenLogin : MonoBehaviour
         );
     }
 
+    private void Start()
+    {
+        // Subscribed after every Awake, so the label's LocalizationText sets the new template first.
+        Localization.Instance.OnLocalizationChanged += OnLocalizationChanged;
+    }
+
+    private void OnDestroy()
+    {
+        Localization.Instance.OnLocalizationChanged -= OnLocalizationChanged;
+    }
+
+    private void OnLocalizationChanged()
+    {
+        initUserName = LabelUserName.text;
+        LabelUserName.text = initUserName.Replace("%USERNAME%", PlayerPrefs.GetString("REXSHOW_DISPLAYED_NAME"));
+    }
+
     private void ShowGreyOverlay(bool loggingIn)
     {
         // The blocking overlay appears only while this settings canvas itself is showing.
@@ -65,7 +83,7 @@ public class SettingsScreenLogin : MonoBehaviour
         if (initUserName == null)
         {
             // The label's first text is the template holding %USERNAME% and is reused on every
-            // login.
+            // login; a language change takes the new language's template.
             initUserName = LabelUserName.text;
         }
 

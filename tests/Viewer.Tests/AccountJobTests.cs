@@ -81,6 +81,8 @@ namespace Viewer.Tests
             Assert.True(Player.Sees("Logged in as Anna Berger"), Player.Screen);
             Assert.Contains("REXSHOW_PASSWORD", Prefs);
             Assert.DoesNotContain("anna", Prefs);
+            Do("dropdown LanguageDropdown 0");
+            Assert.Contains("Angemeldet als Anna Berger", Player.Screen);
             Do("click ButtonBack", "click ButtonProjects");
             Assert.True(Player.Sees("[Machine Hall]"), Player.Screen);
         }
@@ -197,6 +199,7 @@ namespace Viewer.Tests
             Do("dropdown LanguageDropdown 0");
             Assert.Contains("LanguageDropdown: (Deutsch) | English", Player.Screen);
             Assert.Contains("[Mit Rex anmelden]", Player.Screen);
+            Assert.Contains("[Cache löschen (0.00 MB)]", Player.Screen);
             Player.Start(keepData: true);
             Do("click ButtonMenu");
             Assert.Contains("[Einstellungen] ButtonSettings", Player.Screen);
