@@ -158,6 +158,12 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
 
         EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), (int loginStatus) =>
         {
+            // The user's saved list is read at sign-in, so projects opened now are added to it
+            // instead of replacing it.
+            if (loginStatus == (int)WebApiConnection.LoginStates.UserLoggedIn)
+            {
+                ProjectListCache.Read();
+            }
             ShowProjectList(loginStatus == (int)WebApiConnection.LoginStates.UserLoggedIn,
                             WebApiConnection.RexApi.ConnectionChecker.IsConnected);
         });

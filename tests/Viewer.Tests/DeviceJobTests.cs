@@ -73,6 +73,12 @@ namespace Viewer.Tests
             Assert.True(Player.Sees("[Private Archive]"));
             Open("Private Archive");
             Assert.True(Player.Sees("Floor colour"));
+            // A project opened at the next start joins the one kept from this start.
+            Player.Start(keepData: true);
+            Player.Do("click ButtonMenu", "click ButtonProjects");
+            Assert.True(Player.Sees("[Machine Hall]"));
+            Open("Machine Hall");
+            Assert.True(Player.Sees("Body colour"));
             var online = Environment.GetEnvironmentVariable("UNITY_HOST_OVERRIDES");
             Environment.SetEnvironmentVariable("UNITY_HOST_OVERRIDES", "rex.rexserver.example=http://127.0.0.1:" + Player.FreePort());
             try
