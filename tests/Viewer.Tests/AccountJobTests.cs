@@ -216,6 +216,7 @@ namespace Viewer.Tests
             Assert.DoesNotContain("== Sidebar", Player.Screen);
             Do("click ButtonMenu", "click ButtonHelp");
             Assert.Contains("How it works", Player.Screen);
+            Assert.Contains("Drag with one finger to turn the model.", Player.Screen);
             Do("click ButtonBack");
             Assert.Contains("== MainMenu", Player.Screen);
             Assert.DoesNotContain("How it works", Player.Screen);
