@@ -67,6 +67,7 @@ public class ListCache<T> where T : class
         // Clears the files of every user in the folder, not just the current one.
         isDirty = true;
         listCacheEntries.Clear();
+        TotalCachedFileSizeMB = 0;
         if (!Directory.Exists(WebApiConfiguration.HistoryCacheFolder))
         {
             return;
@@ -136,6 +137,8 @@ public class ListCache<T> where T : class
         if (!File.Exists(finalPath))
         {
             Debug.Log("No file found at " + finalPath);
+            // A user without a file has no entries yet, so the last user's entries are dropped.
+            listCacheEntries.Clear();
             return false;
         }
 

@@ -81,6 +81,8 @@ namespace Viewer.Tests
             Assert.True(Player.Sees("Logged in as Anna Berger"), Player.Screen);
             Assert.Contains("REXSHOW_PASSWORD", Prefs);
             Assert.DoesNotContain("anna", Prefs);
+            Do("dropdown LanguageDropdown 0");
+            Assert.Contains("Angemeldet als Anna Berger", Player.Screen);
             Do("click ButtonBack", "click ButtonProjects");
             Assert.True(Player.Sees("[Machine Hall]"), Player.Screen);
         }
@@ -203,6 +205,7 @@ namespace Viewer.Tests
             Do("dropdown LanguageDropdown 0");
             Assert.Contains("LanguageDropdown: (Deutsch) | English", Player.Screen);
             Assert.Contains("[Mit Rex anmelden]", Player.Screen);
+            Assert.Contains("[Cache löschen (0.00 MB)]", Player.Screen);
             Player.Start(keepData: true);
             Do("click ButtonMenu");
             Assert.Contains("[Einstellungen] ButtonSettings", Player.Screen);
@@ -219,6 +222,7 @@ namespace Viewer.Tests
             Assert.DoesNotContain("== Sidebar", Player.Screen);
             Do("click ButtonMenu", "click ButtonHelp");
             Assert.Contains("How it works", Player.Screen);
+            Assert.Contains("Drag with one finger to turn the model.", Player.Screen);
             Do("click ButtonBack");
             Assert.Contains("== MainMenu", Player.Screen);
             Assert.DoesNotContain("How it works", Player.Screen);
