@@ -40,7 +40,7 @@ namespace Host
         {
             for (int s = 0; s <= Steps; s++)
             {
-                System.Threading.Thread.Sleep(33); // a device frame's time (30 a second): the app caps its speeds by Time.deltaTime
+                if (Time.captureDeltaTime <= 0f) System.Threading.Thread.Sleep(33); // a device frame's time (30 a second): the app caps its speeds by Time.deltaTime
                 LeanTouch.SimulateFingers(positionsAt((float)s / Steps));
                 Engine.Frame();
             }
