@@ -60,12 +60,12 @@ public class WebApiConnection : InstancedMonoBehaviour<WebApiConnection>
     }
 
     /// <summary>
-    /// The connection value is ignored; any start or change while logged out retries saved
-    /// credentials, then dev login, then anonymous login.
+    /// The connection value is ignored; any start or change while logged out, or signed in offline
+    /// without a token, retries saved credentials, then dev login, then anonymous login.
     /// </summary>
     private void OnStartOrConnectionChanged(bool isConnected)
     {
-        if (LoginStatus == LoginStates.LoggedOut)
+        if (LoginStatus == LoginStates.LoggedOut || !RexApi.IsLoggedIn)
             TryLoginUserWithSavedCredentials();
     }
 
@@ -96,9 +96,9 @@ public class WebApiConnection : InstancedMonoBehaviour<WebApiConnection>
         if (RexApi.ConnectionChecker.IsConnected)
         {
             PromoLogin();
-            // This sets PromoLoggedIn before the anonymous login has answered; its callback raises
+            // The state stays LoggedOut until the anonymous login has answered; its callback raises
             // the state event again with the final result.
-            LoginStatus = LoginStates.PromoLoggedIn;
+            LoginStatus = LoginStates.LoggedOut;
         }
         else
             LoginStatus = LoginStates.LoggedOut;
@@ -132,8 +132,7 @@ public class WebApiConnection : InstancedMonoBehaviour<WebApiConnection>
         // the passed credentials are not checked.
         if (!RexApi.ConnectionChecker.IsConnected && PlayerPrefs.HasKey("REXSHOW_USERNAME") && PlayerPrefs.HasKey("REXSHOW_PASSWORD") && PlayerPrefs.HasKey("REXSHOW_DISPLAYED_NAME"))
         {
-            // LoginStatus itself is not changed here, so it stays LoggedOut even though
-            // UserLoggedIn is announced.
+            LoginStatus = LoginStates.UserLoggedIn;
             EventManager.TriggerEventInt(loginStateChangedEvent, (int)LoginStates.UserLoggedIn);
             EventManager.TriggerEvent(processLoginEvent, false);
             Debug.Log("Login: User Credentials in Player Prefs");
