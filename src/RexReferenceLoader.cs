@@ -180,6 +180,14 @@ public class RexReferenceLoader : InstancedMonoBehaviour<RexReferenceLoader>
                 {
                     Toast.ShowError(Localization.Instance.CurrentLocalization.ToastErrors.FailedGettingProjectInfo);
                 }
+                // delete qrc from cache if user is not allowed to access it anymore
+                if (rexWebRequest.ResponseCode == RexApiResponseCode.Forbidden ||
+                    rexWebRequest.ResponseCode == RexApiResponseCode.NotFound ||
+                    rexWebRequest.ResponseCode == RexApiResponseCode.Unauthorized)
+                {
+                    UIQRHistoryLoader.Instance.QRHistoryCache.Delete(referenceLink);
+                    UIQRHistoryLoader.Instance.QRHistoryCache.Save();
+                }
                 DownloadProgressIndicator.Instance.DeActivate();
                 return;
             }
@@ -350,15 +358,15 @@ public class RexReferenceLoader : InstancedMonoBehaviour<RexReferenceLoader>
                     referenceObject.layer = modelsLayerValue;
 
                     // user relative transformation within parent to calculate local transform (in world space)
-                    if (parentReference.RexReference.RelativeTransformation == null)
+                    if (reference.RelativeTransformation == null)
                     {
                         referenceObject.transform.localPosition = Vector3.zero;
                         referenceObject.transform.localRotation = Quaternion.identity;
                     }
                     else
                     {
-                        referenceObject.transform.localPosition = parentReference.RexReference.RelativeTransformation.Position.ToVector3();
-                        referenceObject.transform.localRotation = parentReference.RexReference.RelativeTransformation.Rotation.ToQuaternion();
+                        referenceObject.transform.localPosition = reference.RelativeTransformation.Position.ToVector3();
+                        referenceObject.transform.localRotation = reference.RelativeTransformation.Rotation.ToQuaternion();
                     }
 
                     referenceObject.name = reference.Name + " [" + reference.Key + "]";
@@ -407,9 +415,6 @@ public class RexReferenceLoader : InstancedMonoBehaviour<RexReferenceLoader>
             containerObject.GetComponent<FileTransformationContainer>()
                 .InitializeScale(parentReference.RexReference.FileTransformation.Scale);
         }
-        // This resets the flag again for every reference in the tree, so a later reference can
-        // save the project list once more.
-        alreadyCached = false;
 
         // create sibling project file instance for each existing file
         foreach (var projectFile in projectFiles)

@@ -46,6 +46,8 @@ namespace Viewer.Tests
             Assert.True(Player.Sees("Window colour"));
             Assert.Contains("Office [OFF-1] at", Player.Screen);
             Assert.Contains("Desk Area [OFF-1-DESK] at", Player.Screen);
+            // The child reference has no relative transformation of its own: it is not turned like its parent.
+            Assert.Matches(@"Desk Area \[OFF-1-DESK\] at .* rotation \(0.00, 0.00, 0.00\)", Player.Screen);
             Assert.DoesNotContain("== DownloadProgress", Player.Screen);
             Assert.All(Models, m => Near(new Vector3(0f, -0.1f, 1.5f), m.CenterPosition));
             var kept = new ListCache<RexProjectMetaDataV2>("project-list-cache");
