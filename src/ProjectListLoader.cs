@@ -6,6 +6,7 @@ using PelteRel.Rex.EventMessaging;
 using PelteRel.Rex.Utils;
 using PelteRel.Rex.Web;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
@@ -48,6 +49,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
     private bool reloadPossible;
 
     private Coroutine refreshCoroutine;
+    private UnityAction<int> onLoginStateChanged;
     private readonly List<GameObject> listEntries = new List<GameObject>();
 
     private float speedMultiplier = 100;
@@ -143,6 +145,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
         CancelAllWebRequests();
         // Unsubscribes from the static checker so it does not call into a destroyed object.
         WebApiConnection.RexApi.ConnectionChecker.OnConnectionStatusChanged -= OnConnectionChanged;
+        EventManager.StopListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), onLoginStateChanged);
         DestroyInstance();
     }
 
@@ -156,7 +159,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
         scrollRect = GetComponent<ScrollRect>();
         dragToReloadInitAnchoredPosition = dragToReloadTransform.anchoredPosition;
 
-        EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), (int loginStatus) =>
+        EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), onLoginStateChanged = (int loginStatus) =>
         {
             // The user's saved list is read at sign-in, so projects opened now are added to it
             // instead of replacing it.

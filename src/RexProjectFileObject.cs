@@ -66,6 +66,11 @@ public class RexProjectFileObject : MonoBehaviour
         EventManager.StartListening(ARScreenEvents.ResetARScene.GetEventID(), OnARSceneReset);
     }
 
+    private void OnDestroy()
+    {
+        EventManager.StopListening(ARScreenEvents.ResetARScene.GetEventID(), OnARSceneReset);
+    }
+
     #region FileLoading
 
     public void LoadObjectFile()
@@ -138,9 +143,9 @@ public class RexProjectFileObject : MonoBehaviour
                     SetLayerOfChildren(viewableFile, viewableFile.layer);
 
                     viewableFile.SetActive(true);
-                    // Only the first MeshRenderer under each object is tracked, so
-                    // IsRendererEnabled toggles only those.
-                    meshRenderers.Add(viewableFile.GetComponentInChildren<MeshRenderer>());
+                    // Every MeshRenderer under each object is tracked, so IsRendererEnabled
+                    // toggles all of them.
+                    meshRenderers.AddRange(viewableFile.GetComponentsInChildren<MeshRenderer>());
                 }
 
                 FileBounds = loadedObjects.Bounds;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using UnityEngine;
+using UnityEngine.Events;
 
 
 /// <summary>
@@ -22,6 +23,7 @@ public class UIMenuSidebar : MonoBehaviour
         
         private CanvasController sidebarCanvasController;
         private List<UISubMenuItem> subMenuItems = new List<UISubMenuItem>();
+        private UnityAction onARSceneReset;
         #endregion
 
         
@@ -30,7 +32,7 @@ public class UIMenuSidebar : MonoBehaviour
         private void Awake()
         {
             // Any AR scene reset closes the sidebar.
-            EventManager.StartListening(ARScreenEvents.ResetARScene.GetEventID(), () =>
+            EventManager.StartListening(ARScreenEvents.ResetARScene.GetEventID(), onARSceneReset = () =>
             {
                 SetSidebarEnabled(false);
             });
@@ -48,6 +50,11 @@ public class UIMenuSidebar : MonoBehaviour
             }
             // Leaves both menus hidden to match the closed sidebar.
             ResetSubMenus(false);
+        }
+
+        private void OnDestroy()
+        {
+            EventManager.StopListening(ARScreenEvents.ResetARScene.GetEventID(), onARSceneReset);
         }
         
         

@@ -3,6 +3,7 @@ using UnityEngine;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
+using UnityEngine.Events;
 
 /// <summary>
 /// Builds the list of past scans from the cached history and keeps it in step with login state and
@@ -23,19 +24,21 @@ public class UIQRHistoryLoader : InstancedMonoBehaviour<UIQRHistoryLoader>
 
     public ListCache<string> QRHistoryCache { get; } = new ListCache<string>("qr-history");
 
+    private UnityAction<int> onLoginStateChanged;
+
     private void Awake()
     {
         InitializeInstance();
         EventManager.StartListeningInt(
             LoginEvents.LoginStateChanged.GetEventID(),
-            (int loginStatus) =>
+            onLoginStateChanged = (int loginStatus) =>
             {
                 // Any state other than a user login, promo login included, unhooks the refresh and
                 // empties the list.
                 if (loginStatus == (int)WebApiConnection.LoginStates.UserLoggedIn)
                 {
-                    // Subscribes on every user login event, so repeated user-login events add the
-                    // handler more than once.
+                    // Unsubscribed first, so repeated user-login events add the handler once.
+                    canvasController.OnCanvasEnabled -= OnCanvasEnabled;
                     canvasController.OnCanvasEnabled += OnCanvasEnabled;
                     if (QRHistoryCache.Read())
                     {
@@ -49,6 +52,11 @@ public class UIQRHistoryLoader : InstancedMonoBehaviour<UIQRHistoryLoader>
                 }
             }
         );
+    }
+
+    private void OnDestroy()
+    {
+        EventManager.StopListeningInt(LoginEvents.LoginStateChanged.GetEventID(), onLoginStateChanged);
     }
 
     private void OnCanvasEnabled(bool isEnabled)

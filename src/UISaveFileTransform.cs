@@ -2,6 +2,7 @@ using UnityEngine;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using PelteRel.Rex.Utils;
+using UnityEngine.Events;
 
 /// <summary>
 /// Shows the save-placement button only for logged-in users with the save right, after a successful
@@ -13,6 +14,7 @@ public class UISaveFileTransform : MonoBehaviour
     private CanvasController canvasController;
     private bool scannedQrCode;
     private bool userCanSaveFileTransform;
+    private UnityAction<int> onLoginStateChanged;
 
     private void Awake()
     {
@@ -21,7 +23,7 @@ public class UISaveFileTransform : MonoBehaviour
 
         EventManager.StartListeningInt(
             LoginEvents.LoginStateChanged.GetEventID(),
-            (int loginStatusInt) =>
+            onLoginStateChanged = (int loginStatusInt) =>
             {
                 // Without AR support login changes are ignored, so the button stays hidden.
                 if (ARChecker.ARMode == RexARSupportMode.NoARSupport || ARChecker.ARMode == RexARSupportMode.Unknown)
@@ -57,6 +59,12 @@ public class UISaveFileTransform : MonoBehaviour
                 }
             }
         );
+    }
+
+    private void OnDestroy()
+    {
+        EventManager.StopListeningInt(LoginEvents.LoginStateChanged.GetEventID(), onLoginStateChanged);
+        StopListeningForEvents();
     }
 
     private void DisableSaveFileTransformButton()
