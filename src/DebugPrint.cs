@@ -21,9 +21,8 @@ using UnityEngine;
          string ignoreNameStartWith,
          int level = 0)
      {
-         // With the default empty prefix every name matches StartsWith, so nothing is printed
-         // unless a prefix is given.
-         if (transform.name.StartsWith(ignoreNameStartWith))
+         // The default empty prefix ignores nothing.
+         if (!string.IsNullOrEmpty(ignoreNameStartWith) && transform.name.StartsWith(ignoreNameStartWith))
          {
              return;
          }

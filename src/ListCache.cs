@@ -109,8 +109,9 @@ public class ListCache<T> where T : class
             using (StreamWriter writer = new StreamWriter(stream))
             {
                 writer.Write(JsonConvert.SerializeObject(listCacheEntries));
-                // The flag is cleared only after a successful write, so a failed write is tried
-                // again on the next Save.
+                writer.Flush();
+                // The flag is cleared only after a successful write and flush, so a failed write
+                // is tried again on the next Save.
                 isDirty = false;
             }
         }

@@ -56,6 +56,12 @@ public class SettingsScreenLogin : MonoBehaviour
     {
         // Subscribed after every Awake, so the label's LocalizationText sets the new template first.
         Localization.Instance.OnLocalizationChanged += OnLocalizationChanged;
+
+        // A screen that wakes after the login fills the name, as the state event has passed.
+        if (InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+        {
+            ShowLoginUI((int)WebApiConnection.LoginStates.UserLoggedIn);
+        }
     }
 
     private void OnDestroy()
