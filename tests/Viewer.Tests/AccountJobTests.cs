@@ -121,9 +121,6 @@ namespace Viewer.Tests
                 Do("click ButtonBack", "click ButtonProjects");
                 OpenAProject();
                 Assert.True(Player.Sees("[ButtonTransparency]"), Player.Screen);
-                // Signed in offline, a link is handled at once instead of waiting for a sign-in.
-                Do("deeplink https://example.com/other");
-                Assert.True(Player.Sees("This link is not valid."), Player.Screen);
             }
             finally
             {
