@@ -319,6 +319,13 @@ public class FileTransformationContainer : MonoBehaviour
             return;
         }
 
+        // A damping still running from an earlier call would pull the container back to its
+        // older target.
+        if (translationDampRoutine != null)
+        {
+            StopCoroutine(translationDampRoutine);
+        }
+
         if (smoothDamp && hasTracking && gameObject.activeInHierarchy)
         {
             // The target is the container origin, not the pivot: the pivot's rotated and scaled
@@ -468,7 +475,7 @@ public class FileTransformationContainer : MonoBehaviour
         Vector3 extentsRotatedDown = GetExtentsRotatedDown(localScale);
 
         // Placed one bounds half-height below the pivot, so in AR it sits under the model's base.
-        freeScaleIndicator.transform.position = transform.position + transform.rotation * fileBounds.center * localScale - 2f * extentsRotatedDown;
+        freeScaleIndicator.transform.position = transform.position + transform.rotation * fileBounds.center * localScale + 2f * extentsRotatedDown;
         freeScaleIndicator.transform.localScale = Vector3.one * freeScaleIndicatorScale;
     }
 

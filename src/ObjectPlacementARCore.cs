@@ -51,7 +51,7 @@ public class ObjectPlacementARCore : ObjectPlacement
     protected override bool PlaceAndSaveAnchorAtLastARHit(out GameObject anchorObject)
     {
         // Uses the trackable and pose of the last raycast, so a HitARPlane call must come first.
-        anchorObject = lastValidHit.Trackable.CreateAnchor(lastValidHit.Pose).gameObject;
+        anchorObject = lastValidHit.Trackable.CreateAnchor(lastValidHit.Pose)?.gameObject;
 
         return anchorObject != null;
     }

@@ -98,7 +98,7 @@ public class ObjectPlacementARKit : ObjectPlacement
             // Only the first (nearest) result is used.
             position = UnityARMatrixOps.GetPosition(hitResults[0].worldTransform);
 
-            Vector3 up = Quaternion.Inverse(UnityARMatrixOps.GetRotation(hitResults[0].worldTransform)) * Vector3.up;
+            Vector3 up = UnityARMatrixOps.GetRotation(hitResults[0].worldTransform) * Vector3.up;
             Vector3 cross = Vector3.Cross(viewerCamera.transform.position - position, up);
 
             // The rotation points local right along the cross of the view direction and the plane

@@ -56,6 +56,11 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         EventManager.StartListening(EventDef.ARScreenEvents.ButtonResetPlacement.GetEventID(), ResetPlacement);
     }
 
+    private void OnDestroy()
+    {
+        LeanTouch.OnFingerUp -= OnLeanFingerUp;
+    }
+
     public void StartFirstTimePlacement(FileTransformationContainer transformToPlace)
     {
         // A later container of the same load (a child reference) stays with its parent reference

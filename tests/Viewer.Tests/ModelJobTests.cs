@@ -101,6 +101,8 @@ namespace Viewer.Tests
             Assert.Equal(1f, model.localScale.x, 3);
             Player.Do("click ButtonScaleMode");
             Assert.Equal(size, model.localScale.x, 3);
+            // The free-scale indicator shows below the model's base.
+            Assert.True(model.GetComponentInChildren<CanvasController>().transform.position.y < Pivot.y);
 
             Player.Do("click ButtonPlace", "wait 1");
             Near(floor, Pivot);
@@ -112,6 +114,9 @@ namespace Viewer.Tests
             // The sidebar's deselect leaves the model that is being placed.
             Player.Do("click ButtonMenu", "key escape", "tap 540 960", "tap 540 960");
             Assert.Contains("[ButtonResetPlacement]", Player.Screen);
+            // A reset while placing turns the model by one drag, not twice.
+            Player.Do("click ButtonPlace", "click ButtonResetPlacement", "drag 300 0");
+            Assert.Equal(309.4f, model.eulerAngles.y, 0);
 
             // Without AR the model is selected at once; two fingers move it up, three on the ground.
             Open("linux", overlayButton: "ButtonLoadDemo");
