@@ -137,6 +137,12 @@ public class CapturePhoto : MonoBehaviour
         RotateAccordingToOrientation(resHeight, resWidth, ref backgroundScreen);
         RenderTexture.active = currentRT;
 
+        // Only ARKit keeps the photo texture, as the no-UI camera's target until the next capture.
+        if (ARChecker.ARMode != RexARSupportMode.ARKitSupported)
+        {
+            Destroy(photoTexture);
+        }
+
         // Sent with false once the pixels are read, so listeners can undo what they changed for
         // the shot.
         EventManager.TriggerEvent(ARScreenEvents.CapturePhoto.GetEventID(), false);
@@ -190,8 +196,8 @@ public class CapturePhoto : MonoBehaviour
                 }
             }
         
-            // The texture returned through ref replaces the read-back one, which is not destroyed
-            // here.
+            // The texture returned through ref replaces the read-back one, which is destroyed here.
+            Destroy(backgroundScreen);
             backgroundScreen = new Texture2D(resHeight, resWidth);
             backgroundScreen.SetPixels32(rotatedPixels);
             backgroundScreen.Apply();

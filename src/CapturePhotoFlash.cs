@@ -29,6 +29,11 @@ public class CapturePhotoFlash : MonoBehaviour
             
             EventManager.StartListening(ARScreenEvents.CapturePhoto.GetEventID(), Flash);
         }
+
+        private void OnDestroy()
+        {
+            EventManager.StopListening(ARScreenEvents.CapturePhoto.GetEventID(), Flash);
+        }
         #endregion
         
         

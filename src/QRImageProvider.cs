@@ -31,6 +31,12 @@ public class QRImageProvider : MonoBehaviour
         rectReadPicture = new Rect(0, 0, backGroundRenderTexture.width, backGroundRenderTexture.height);
     }
 
+    void OnDestroy()
+    {
+        Destroy(backGroundRenderTexture);
+        Destroy(texture2D);
+    }
+
     public QRImage GetQRImage() {
         // Renders on demand instead of waiting for the frame, so each call reads a fresh image.
         backGroundRenderCamera.Render();
