@@ -11,6 +11,11 @@ public class DeleteAllChildrenOnARSceneExit : MonoBehaviour
         EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), OnArSceneReset);
     }
 
+    void OnDestroy()
+    {
+        EventManager.StopListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), OnArSceneReset);
+    }
+
     /// <summary>
     /// Excluded children outlive every AR scene reset.
     /// </summary>

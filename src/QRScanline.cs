@@ -42,34 +42,47 @@ public class QRScanline : MonoBehaviour
         thisRectTransform.anchoredPosition = new Vector2(0, 0);
         EventManager.StartListening(
             QRScanningEvents.QRScanningSetActive.GetEventID(),
-            (bool qrScanningActive) =>
-            {
-                this.qrScanningActive = qrScanningActive;
-                SetQRScanningLabel();
-            }
+            OnQRScanningSetActive
         );
 
         EventManager.StartListening(
             AppStatus.SidebarMenuIsEnabled.GetEventID(),
-            (bool sidebarIsActive) =>
-            {
-                this.sidebarIsActive = sidebarIsActive;
-                SetQRScanningLabel();
-            }
+            OnSidebarMenuIsEnabled
         );
 
         EventManager.StartListening(
             AppStatus.FirstUserOverlayActive.GetEventID(),
-            (bool status) =>
-            {
-                firstTimeOverlayActive = status;
-                SetQRScanningLabel();
-            }
+            OnFirstUserOverlayActive
         );
 
         // Negative because anchored y grows upward; with a 1920 reference height the line travels
         // from 0 to -1920.
         yTargetPosition = -1 * scaler.referenceResolution.y;
+    }
+
+    private void OnDestroy()
+    {
+        EventManager.StopListening(QRScanningEvents.QRScanningSetActive.GetEventID(), OnQRScanningSetActive);
+        EventManager.StopListening(AppStatus.SidebarMenuIsEnabled.GetEventID(), OnSidebarMenuIsEnabled);
+        EventManager.StopListening(AppStatus.FirstUserOverlayActive.GetEventID(), OnFirstUserOverlayActive);
+    }
+
+    private void OnQRScanningSetActive(bool qrScanningActive)
+    {
+        this.qrScanningActive = qrScanningActive;
+        SetQRScanningLabel();
+    }
+
+    private void OnSidebarMenuIsEnabled(bool sidebarIsActive)
+    {
+        this.sidebarIsActive = sidebarIsActive;
+        SetQRScanningLabel();
+    }
+
+    private void OnFirstUserOverlayActive(bool status)
+    {
+        firstTimeOverlayActive = status;
+        SetQRScanningLabel();
     }
 
     private void SetQRScanningLabel()

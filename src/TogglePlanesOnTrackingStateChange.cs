@@ -16,11 +16,16 @@ public class TogglePlanesOnTrackingStateChange : MonoBehaviour
         planeRenderer = GetComponent<MeshRenderer>();
 
         // The listener receives a bool payload; true enables the renderer, false hides the plane.
-        EventManager.StartListening(ARScreenEvents.TrackingStateChanged.GetEventID(),
-            planeRenderingEnabled =>
-            {
-                planeRenderer.enabled = planeRenderingEnabled;
-            }
-        );
+        EventManager.StartListening(ARScreenEvents.TrackingStateChanged.GetEventID(), OnTrackingStateChanged);
+    }
+
+    private void OnDestroy()
+    {
+        EventManager.StopListening(ARScreenEvents.TrackingStateChanged.GetEventID(), OnTrackingStateChanged);
+    }
+
+    private void OnTrackingStateChanged(bool planeRenderingEnabled)
+    {
+        planeRenderer.enabled = planeRenderingEnabled;
     }
 }

@@ -20,14 +20,21 @@ public class UINoPlaneFoundPrompt : MonoBehaviour
     {
         promptCanvasController = GetComponent<CanvasController>();
         
-        EventManager.StartListening(arScreenNoPlaneFoundPromptEnabledEventID, promptEnabled =>
-        {
-            promptCanvasController.SetCanvasEnabled(promptEnabled);   
-        });
+        EventManager.StartListening(arScreenNoPlaneFoundPromptEnabledEventID, OnPromptEnabled);
         
         // Hidden after subscribing, so an enable event raised during Awake is not lost and the
         // prompt still starts hidden.
         promptCanvasController.SetCanvasEnabled(false);
+    }
+
+    private void OnDestroy()
+    {
+        EventManager.StopListening(arScreenNoPlaneFoundPromptEnabledEventID, OnPromptEnabled);
+    }
+
+    private void OnPromptEnabled(bool promptEnabled)
+    {
+        promptCanvasController.SetCanvasEnabled(promptEnabled);   
     }
 
     public void OnButtonWait()

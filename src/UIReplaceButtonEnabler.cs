@@ -14,6 +14,11 @@ public class UIReplaceButtonEnabler : MonoBehaviour
             // It starts hidden.
             gameObject.SetActive(false);
         }
+
+        private void OnDestroy()
+        {
+            EventManager.StopListening(ARScreenEvents.SetResetPlacementButtonEnabled.GetEventID(), OnButtonEnable);
+        }
         #endregion
 
 
