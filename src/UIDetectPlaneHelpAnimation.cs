@@ -74,16 +74,20 @@ public class UIDetectPlaneHelpAnimation : MonoBehaviour
                 numberOfPlanes = RexARKitDetectedPlaneGenerator.Instance.PlaneCount;
             }
 
-            // In any other AR mode numberOfPlanes keeps its last value.
-            canvasController.SetCanvasEnabled(numberOfPlanes <= 0);
+            // In any other AR mode numberOfPlanes keeps its last value. The canvas is set only on a
+            // change, so the animation is not restarted every frame.
+            if (canvasController.IsCanvasEnabled != (numberOfPlanes <= 0))
+            {
+                canvasController.SetCanvasEnabled(numberOfPlanes <= 0);
+            }
         }
         #endregion
 
 
         #region Callbacks
         /// <summary>
-        /// Runs on every SetCanvasEnabled call, and Update makes one each frame. So "Play" is
-        /// triggered every frame while no plane exists.
+        /// Runs on every SetCanvasEnabled call; Update makes one only when the hint is to be shown
+        /// or hidden anew, so "Play" is triggered once each time the hint appears.
         /// </summary>
         private void OnCanvasEnabled(bool isEnabled)
         {

@@ -50,7 +50,8 @@ namespace Viewer.Tests
 
             Player.Do("tracking off", "click ButtonMenu", "click ButtonScanTag");
             Assert.True(Player.Sees("No surface found yet."));
-            Player.Do("click ButtonPlaceWithoutAnchor");
+            // The answer loads the looked-up tag, also once the tag has left the view.
+            Player.Do("camera none", "click ButtonPlaceWithoutAnchor");
             Assert.True(Player.Sees("Showing the model without an anchor."));
             // The model is held in front of the camera until a tap places it.
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<FileTransformationContainer>()?.transform.parent == Camera.main.transform, 10f));
