@@ -34,6 +34,13 @@ namespace Viewer.Tests
         }
 
         [Fact]
+        public void NullValuesOfEventsWithoutListenersOnlyWarn()
+        {
+            EventManager.TriggerEvent("Nobody.Listens", (string)null);
+            EventManager.TriggerEvent("Nobody.Listens", (string[])null);
+        }
+
+        [Fact]
         public void SecurityObfuscationRoundTrips()
         {
             Assert.Equal("YWI=", Security.ObfuscateText("ab"));

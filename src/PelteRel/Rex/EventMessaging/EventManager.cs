@@ -478,8 +478,7 @@ namespace PelteRel.Rex.EventMessaging {
             }
             else
             {
-                // A null value makes GetType throw here when no listener is registered.
-                Debug.LogWarning(warningMessage + eventID + " value: <" + value.GetType() + "> " + value);
+                Debug.LogWarning(warningMessage + eventID + " value: <" + value?.GetType() + "> " + value);
             }
         }
 
@@ -494,7 +493,7 @@ namespace PelteRel.Rex.EventMessaging {
             else
             {
                 // For an array this logs the type name, not the contents.
-                Debug.LogWarning(warningMessage + eventID + " value: <" + value.GetType() + "> " + value);
+                Debug.LogWarning(warningMessage + eventID + " value: <" + value?.GetType() + "> " + value);
             }
         }
 
