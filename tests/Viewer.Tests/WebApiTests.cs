@@ -59,8 +59,15 @@ namespace Viewer.Tests
                             ? JsonConvert.SerializeObject(new { access_token = accessToken, expires_in = 3600, user_id = "u1" })
                             : "{\"firstName\":\"Ada\",\"userId\":\"u1\"}");
                         context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(body);
-                        context.Response.Close();
+                        try
+                        {
+                            context.Response.OutputStream.Write(body);
+                            context.Response.Close();
+                        }
+                        catch (Exception)
+                        {
+                            // The client went away (a cancelled request).
+                        }
                     }
                 });
             }
@@ -96,6 +103,49 @@ namespace Viewer.Tests
                 Assert.Contains("/rex-gateway/api/v2/models/search/findAllFiltered?user=u1&size=20&isOwnedBy=false&isReadSharedTo=true&isWriteSharedTo=false&sort=lastUpdated,asc", server.Urls);
                 Assert.Contains("/rex-gateway/api/v2/projects/search/findAllFiltered?user=u1&size=20&isOwnedBy=true&isReadSharedTo=true&isWriteSharedTo=true&sort=name,asc", server.Urls);
                 Assert.DoesNotContain(server.Urls, url => url.Contains("%"));
+            }
+        }
+
+        [Fact]
+        public void CancelledRequestsReportOnceAndAFailedRefreshSignsOut()
+        {
+            Engine.Reset();
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                using var server = new LoopbackApi(Token(null, "ROLE_USER"));
+                var api = new RexWebApiV2(server.BaseUrl);
+                Assert.True(Engine.RunUntil(() => api.ConnectionChecker.IsConnected, 10f));
+
+                // A sign-in cancelled while it is sent, then a request cancelled while it is polled.
+                int results = 0;
+                var login = api.UserLogin("ada", "secret", (request, details) => results++);
+                Engine.Frame();
+                login.Cancel();
+                Engine.RunFor(0.5f);
+                Assert.Equal(1, results);
+                api.UserLogin("ada", "secret", (request, details) => results++);
+                Assert.True(Engine.RunUntil(() => results == 2, 10f));
+                var get = api.GetUserDetails((request, details) => results++);
+                Engine.Frame();
+                get.Cancel();
+                Engine.RunFor(0.5f);
+                Assert.Equal(3, results);
+
+                // A request timeout as long as the token's life makes each token due for a refresh
+                // at once; the API going away makes the refresh fail.
+                api.RequestTimeout = 3600;
+                api.UserLogin("ada", "secret", (request, details) => { });
+                Assert.True(Engine.RunUntil(() => { lock (server.Urls) return server.Urls.FindAll(url => url == "/oauth/token").Count > 3; }, 10f));
+                server.Dispose();
+                Assert.True(Engine.RunUntil(() => !api.IsLoggedIn, 10f));
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
             }
         }
 

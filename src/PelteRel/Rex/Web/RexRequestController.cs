@@ -193,7 +193,7 @@ namespace PelteRel.Rex.Web
         /// </summary>
         private void StartOnMainThread(Action action)
         {
-            lock (mainThreadListLockTmp)
+            lock (mainThreadListLock)
             {
                 // Unity does not know .EndInvoke()
                 mainThreadListTemp.Add(() => StartCoroutine(FromAction(action)));
@@ -317,7 +317,7 @@ namespace PelteRel.Rex.Web
             }
 
             yield return request.WebRequest.SendWebRequest();
-            request.OnDataFetched();
+            if (!request.IsCancelled) request.OnDataFetched(); // Cancel has already reported
         }
 
         /// <summary>
@@ -369,6 +369,9 @@ namespace PelteRel.Rex.Web
         /// </summary>
         private IEnumerator ProcessRequest(RexWebRequest request)
         {
+            if (request.IsCancelled) // Cancel has already reported
+                yield break;
+
             if (!isConnected)
             {
                 request.OnDataFetched();

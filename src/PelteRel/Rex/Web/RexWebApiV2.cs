@@ -336,15 +336,13 @@ namespace PelteRel.Rex.Web
 
 		private RexRequestResult<RexAccessTokenV2> RefreshTokenResultInternal()
 		{
-			// A failed refresh raises OnAuthenticationError instead of a per-call callback. That
-			// event is invoked without a null check, so it needs a subscriber before a refresh can
-			// fail.
+			// A failed refresh raises OnAuthenticationError instead of a per-call callback.
 			return (rexWebRequest, token) =>
 			{
 				if (rexWebRequest.ResponseCode != RexApiResponseCode.OK)
 				{
 					IsLoggedIn = false;
-					OnAuthenticationError("Unable to refresh access token. Return code: " + rexWebRequest.ResponseCode);
+					OnAuthenticationError?.Invoke("Unable to refresh access token. Return code: " + rexWebRequest.ResponseCode);
 					return;
 				}
 
