@@ -41,7 +41,7 @@ namespace PelteRel.Rex.Localization
                 {
                     instance = new Localization();
                     instance.CurrentLanguage = SystemLanguage.English;
-                    instance.GetLocalization(defaultFile);
+                    instance.CurrentLocalization = instance.GetLocalization(defaultFile);
                 }
                 return instance;
             }
@@ -134,9 +134,9 @@ namespace PelteRel.Rex.Localization
             text = string.Empty;
 
             PropertyInfo propertyRef            = CurrentLocalization.GetType().GetProperty(parent);
-            object       categoryObject         = propertyRef.GetValue(CurrentLocalization, null);
-            PropertyInfo textRef                = propertyRef.GetValue(CurrentLocalization, null).GetType().GetProperty(child);
-            object       localizedTextObject    = textRef.GetValue(categoryObject, null);
+            object       categoryObject         = propertyRef?.GetValue(CurrentLocalization, null);
+            PropertyInfo textRef                = propertyRef?.GetValue(CurrentLocalization, null)?.GetType().GetProperty(child);
+            object       localizedTextObject    = textRef?.GetValue(categoryObject, null);
 
             // YAML file does not match with representation
             if (localizedTextObject == null)
@@ -226,7 +226,7 @@ namespace PelteRel.Rex.Localization
                 }
             }
 
-            CurrentLanguage = LocalizationUtility.GetLanguageFromTwoLetterCode(fileName);
+            if (!editorCall) CurrentLanguage = LocalizationUtility.GetLanguageFromTwoLetterCode(fileName);
 
             var input = new StringReader(localizationFile.text);
             var deserializerBuilder = new DeserializerBuilder();

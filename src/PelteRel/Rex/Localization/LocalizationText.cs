@@ -68,7 +68,7 @@ namespace PelteRel.Rex.Localization
             }
             string newText = string.Empty;
             // Returns false when the text is missing from the loaded YAML, leaving newText empty.
-            if (Localization.Instance.GetPropertyValue(localizationCategory, localizationText, out newText)) // check if Property exists -> if not it throws an exception
+            if (Localization.Instance.GetPropertyValue(localizationCategory, localizationText, out newText)) // check if Property exists
             {
                 if (!string.IsNullOrEmpty(textMeshProStyleName)) // assign a STYLE in TextMeshPro, if wanted (instead of one text in different fonts)
                 {
