@@ -59,6 +59,10 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
     private void OnDestroy()
     {
         LeanTouch.OnFingerUp -= OnLeanFingerUp;
+        EventManager.StopListening(EventDef.ARScreenEvents.ButtonPlace.GetEventID(), OnButtonPlaceClick);
+        EventManager.StopListening(EventDef.ARScreenEvents.ResetARScene.GetEventID(), OnARSceneReset);
+        EventManager.StopListening(EventDef.ARScreenEvents.OnSelectObjectContainer.GetEventID(), OnSelectObject);
+        EventManager.StopListening(EventDef.ARScreenEvents.ButtonResetPlacement.GetEventID(), ResetPlacement);
     }
 
     public void StartFirstTimePlacement(FileTransformationContainer transformToPlace)

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
+using UnityEngine.Events;
 
 /// <summary>
 /// Moves this image from the canvas top down by one reference-resolution height and back, and shows
@@ -28,6 +29,7 @@ public class QRScanline : MonoBehaviour
     private bool firstTimeOverlayActive;
 
     private CanvasScaler scaler;
+    private UnityAction<bool> onQRScanningSetActive, onSidebarMenuIsEnabled, onFirstUserOverlayActive;
 
     private void Awake()
     {
@@ -42,17 +44,29 @@ public class QRScanline : MonoBehaviour
         thisRectTransform.anchoredPosition = new Vector2(0, 0);
         EventManager.StartListening(
             QRScanningEvents.QRScanningSetActive.GetEventID(),
-            OnQRScanningSetActive
+            onQRScanningSetActive = (bool qrScanningActive) =>
+            {
+                this.qrScanningActive = qrScanningActive;
+                SetQRScanningLabel();
+            }
         );
 
         EventManager.StartListening(
             AppStatus.SidebarMenuIsEnabled.GetEventID(),
-            OnSidebarMenuIsEnabled
+            onSidebarMenuIsEnabled = (bool sidebarIsActive) =>
+            {
+                this.sidebarIsActive = sidebarIsActive;
+                SetQRScanningLabel();
+            }
         );
 
         EventManager.StartListening(
             AppStatus.FirstUserOverlayActive.GetEventID(),
-            OnFirstUserOverlayActive
+            onFirstUserOverlayActive = (bool status) =>
+            {
+                firstTimeOverlayActive = status;
+                SetQRScanningLabel();
+            }
         );
 
         // Negative because anchored y grows upward; with a 1920 reference height the line travels
@@ -62,27 +76,9 @@ public class QRScanline : MonoBehaviour
 
     private void OnDestroy()
     {
-        EventManager.StopListening(QRScanningEvents.QRScanningSetActive.GetEventID(), OnQRScanningSetActive);
-        EventManager.StopListening(AppStatus.SidebarMenuIsEnabled.GetEventID(), OnSidebarMenuIsEnabled);
-        EventManager.StopListening(AppStatus.FirstUserOverlayActive.GetEventID(), OnFirstUserOverlayActive);
-    }
-
-    private void OnQRScanningSetActive(bool qrScanningActive)
-    {
-        this.qrScanningActive = qrScanningActive;
-        SetQRScanningLabel();
-    }
-
-    private void OnSidebarMenuIsEnabled(bool sidebarIsActive)
-    {
-        this.sidebarIsActive = sidebarIsActive;
-        SetQRScanningLabel();
-    }
-
-    private void OnFirstUserOverlayActive(bool status)
-    {
-        firstTimeOverlayActive = status;
-        SetQRScanningLabel();
+        EventManager.StopListening(QRScanningEvents.QRScanningSetActive.GetEventID(), onQRScanningSetActive);
+        EventManager.StopListening(AppStatus.SidebarMenuIsEnabled.GetEventID(), onSidebarMenuIsEnabled);
+        EventManager.StopListening(AppStatus.FirstUserOverlayActive.GetEventID(), onFirstUserOverlayActive);
     }
 
     private void SetQRScanningLabel()

@@ -1,6 +1,7 @@
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>
 /// Hides or shows this plane's mesh whenever the tracking state event reports whether plane
@@ -10,22 +11,23 @@ using UnityEngine;
 public class TogglePlanesOnTrackingStateChange : MonoBehaviour
 {
     private MeshRenderer planeRenderer;
+    private UnityAction<bool> onTrackingStateChanged;
 
     private void Awake()
     {
         planeRenderer = GetComponent<MeshRenderer>();
 
         // The listener receives a bool payload; true enables the renderer, false hides the plane.
-        EventManager.StartListening(ARScreenEvents.TrackingStateChanged.GetEventID(), OnTrackingStateChanged);
+        EventManager.StartListening(ARScreenEvents.TrackingStateChanged.GetEventID(),
+            onTrackingStateChanged = planeRenderingEnabled =>
+            {
+                planeRenderer.enabled = planeRenderingEnabled;
+            }
+        );
     }
 
     private void OnDestroy()
     {
-        EventManager.StopListening(ARScreenEvents.TrackingStateChanged.GetEventID(), OnTrackingStateChanged);
-    }
-
-    private void OnTrackingStateChanged(bool planeRenderingEnabled)
-    {
-        planeRenderer.enabled = planeRenderingEnabled;
+        EventManager.StopListening(ARScreenEvents.TrackingStateChanged.GetEventID(), onTrackingStateChanged);
     }
 }

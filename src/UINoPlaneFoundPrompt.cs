@@ -1,6 +1,7 @@
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>
 /// Prompt shown when no plane is found, letting the user wait or place the model anyway.
@@ -15,12 +16,16 @@ public class UINoPlaneFoundPrompt : MonoBehaviour
     
     
     private CanvasController promptCanvasController;
+    private UnityAction<bool> onPromptEnabled;
 
     private void Awake()
     {
         promptCanvasController = GetComponent<CanvasController>();
         
-        EventManager.StartListening(arScreenNoPlaneFoundPromptEnabledEventID, OnPromptEnabled);
+        EventManager.StartListening(arScreenNoPlaneFoundPromptEnabledEventID, onPromptEnabled = promptEnabled =>
+        {
+            promptCanvasController.SetCanvasEnabled(promptEnabled);   
+        });
         
         // Hidden after subscribing, so an enable event raised during Awake is not lost and the
         // prompt still starts hidden.
@@ -29,12 +34,7 @@ public class UINoPlaneFoundPrompt : MonoBehaviour
 
     private void OnDestroy()
     {
-        EventManager.StopListening(arScreenNoPlaneFoundPromptEnabledEventID, OnPromptEnabled);
-    }
-
-    private void OnPromptEnabled(bool promptEnabled)
-    {
-        promptCanvasController.SetCanvasEnabled(promptEnabled);   
+        EventManager.StopListening(arScreenNoPlaneFoundPromptEnabledEventID, onPromptEnabled);
     }
 
     public void OnButtonWait()
