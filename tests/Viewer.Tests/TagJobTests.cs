@@ -76,7 +76,9 @@ namespace Viewer.Tests
             Player.Do("click ButtonOpenTag");
             Assert.True(Player.Sees("Body colour"));
             // ben, signed in after anna in the same run, has no history yet.
-            Player.Do("click ButtonMenu", "click ButtonSettings", "click ButtonLogout", "wait 1", "click ButtonMenu");
+            Player.Do("click ButtonMenu", "click ButtonSettings", "click ButtonLogout");
+            Player.SignedInAsGuest();
+            Player.Do("click ButtonMenu");
             Player.SignIn("ben");
             Player.Do("click ButtonRexTagHistory");
             Assert.DoesNotContain("ButtonOpenTag", Player.Screen);
