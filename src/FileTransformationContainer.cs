@@ -7,7 +7,6 @@ using UnityEngine;
 using PelteRel.Rex.Web;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
-using PelteRel.Rex.Utils;
 using PelteRel.Rex.Localization;
 
 /// <summary>
@@ -125,7 +124,7 @@ public class FileTransformationContainer : MonoBehaviour
 
         if (numberOfFilesDonePreparing == projectFileList.Count)
         {
-            InstancedMonoBehaviour<LoadingIndicatorWobble>.Instance.SetEnabled(isEnabled: false);
+            LoadingIndicatorWobble.Instance.SetEnabled(isEnabled: false);
 
             // If every file failed, the container stays non-transformable and every transform
             // method returns early.
@@ -148,14 +147,14 @@ public class FileTransformationContainer : MonoBehaviour
                     SetPhysicalSize(0.5f);
                     SetWorldPosition(new Vector3(0f, -0.1f, 1.5f), false, false);
                 }
-                else if (!InstancedMonoBehaviour<RexReferenceLoader>.Instance.FixedPlacement)
+                else if (!RexReferenceLoader.Instance.FixedPlacement)
                 {
-                    InstancedMonoBehaviour<ObjectPlacementHandler>.Instance.StartFirstTimePlacement(this);
+                    ObjectPlacementHandler.Instance.StartFirstTimePlacement(this);
                 }
 
                 if (ARChecker.ARMode == RexARSupportMode.NoARSupport)
                 {
-                    InstancedMonoBehaviour<ObjectTransformationController>.Instance.SetSelectedFileTransformationContainer(this);
+                    ObjectTransformationController.Instance.SetSelectedFileTransformationContainer(this);
                 }
 
                 EventManager.TriggerEvent(onViewableFileLoadedEventID);
@@ -298,13 +297,13 @@ public class FileTransformationContainer : MonoBehaviour
     public void OnFileTransformationContainerSelect(LeanFinger finger)
     {
         selectedIndicator.enabled = true;
-        InstancedMonoBehaviour<ObjectTransformationController>.Instance.OnFileSelect(finger, this);
+        ObjectTransformationController.Instance.OnFileSelect(finger, this);
     }
 
     public void OnDeselect()
     {
         selectedIndicator.enabled = false;
-        InstancedMonoBehaviour<ObjectTransformationController>.Instance.DeselectFileTransformationContainer();
+        ObjectTransformationController.Instance.DeselectFileTransformationContainer();
     }
 
     #endregion

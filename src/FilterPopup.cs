@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,7 +34,7 @@ public class FilterPopup : MonoBehaviour
         canvasController.SetCanvasEnabled(false);
 
         // Reads the login state once here; later changes arrive through the event below.
-        isLoggedIn = InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn;
+        isLoggedIn = WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn;
 
         // Implicitly sets correct toggle state, e.g. active when logged in
         EventManager.StartListeningInt(EventDefinitions.LoginEvents.LoginStateChanged.GetEventID(), (int loginStatus) =>
@@ -53,7 +52,7 @@ public class FilterPopup : MonoBehaviour
         {
             // When logged in the toggle shows the saved preference, which ProjectListLoader keeps
             // in PlayerPrefs.
-            toggleDemoModel.isOn = InstancedMonoBehaviour<ProjectListLoader>.Instance.ShowDemoModels;
+            toggleDemoModel.isOn = ProjectListLoader.Instance.ShowDemoModels;
             toggleDemoModel.interactable = true;
         }
         else
@@ -72,8 +71,8 @@ public class FilterPopup : MonoBehaviour
         // a refresh.
         toggleDemoModel.onValueChanged.AddListener((toggleOn) =>
         {
-            InstancedMonoBehaviour<ProjectListLoader>.Instance.ShowDemoModels = toggleOn;
-            InstancedMonoBehaviour<ProjectListLoader>.Instance.RefreshProjectList();
+            ProjectListLoader.Instance.ShowDemoModels = toggleOn;
+            ProjectListLoader.Instance.RefreshProjectList();
             SetInteractable(false);
         });
 
@@ -81,7 +80,7 @@ public class FilterPopup : MonoBehaviour
         // filter does not reload the list.
         foreach (var toggle in toggles)
         {
-            if (toggle.GetComponent<FilterOption>().RexSearchFilter == InstancedMonoBehaviour<ProjectListLoader>.Instance.FilterMask)
+            if (toggle.GetComponent<FilterOption>().RexSearchFilter == ProjectListLoader.Instance.FilterMask)
             {
                 toggle.isOn = true;
                 break;
@@ -98,10 +97,10 @@ public class FilterPopup : MonoBehaviour
 
                     // Turning on the toggle that is already selected changes nothing, so no
                     // request is sent.
-                    if (InstancedMonoBehaviour<ProjectListLoader>.Instance.FilterMask != latestSearchFilter)
+                    if (ProjectListLoader.Instance.FilterMask != latestSearchFilter)
                     {
-                        InstancedMonoBehaviour<ProjectListLoader>.Instance.FilterMask = latestSearchFilter;
-                        InstancedMonoBehaviour<ProjectListLoader>.Instance.RefreshProjectList();
+                        ProjectListLoader.Instance.FilterMask = latestSearchFilter;
+                        ProjectListLoader.Instance.RefreshProjectList();
                         SetCorrectFilterIcon();
                         // Inputs stay locked until ProjectListLoader receives the list result and
                         // unlocks them.
@@ -138,7 +137,7 @@ public class FilterPopup : MonoBehaviour
     private void SetCorrectFilterIcon()
     {
         // Any filter other than All shows the active icon.
-        if (InstancedMonoBehaviour<ProjectListLoader>.Instance.FilterMask == RexSearchFilter.All)
+        if (ProjectListLoader.Instance.FilterMask == RexSearchFilter.All)
         {
             imageToChange.sprite = iconFilterInactive;
         }

@@ -1,4 +1,3 @@
-using PelteRel.Rex.Utils;
 using PelteRel.Rex.Web;
 using TMPro;
 using UnityEngine;
@@ -21,7 +20,7 @@ public class ProjectListEntry : MonoBehaviour
     // method is called via inspector
     public void OnProjectListEntryClick()
     {
-        InstancedMonoBehaviour<UIHandler>.Instance.OnListEntryClick();
-        InstancedMonoBehaviour<RexReferenceLoader>.Instance.LoadReferenceStructure(projectMetaData, false);
+        UIHandler.Instance.OnListEntryClick();
+        RexReferenceLoader.Instance.LoadReferenceStructure(projectMetaData, false);
     }
 }

@@ -176,7 +176,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
 
     private void OnConnectionChanged(bool isConnected)
     {
-        ShowProjectList(InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn, isConnected);
+        ShowProjectList(WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn, isConnected);
     }
 
     private void ShowProjectList(bool loggedIn, bool isConnected)
@@ -215,7 +215,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
     private void LoadDemoModels()
     {
         // Logged-out users always get demo models; only logged-in users can hide them.
-        if (!ShowDemoModels && InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+        if (!ShowDemoModels && WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
         {
             return;
         }
@@ -386,7 +386,7 @@ public class ProjectListLoader : InstancedMonoBehaviour<ProjectListLoader>
             {
                 ClearProjectsList();
 
-                if (InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+                if (WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
                 {
                     LoadProjectList();
                 }

@@ -1,4 +1,3 @@
-using PelteRel.Rex.Utils;
 using TMPro;
 using UnityEngine;
 
@@ -20,7 +19,7 @@ public class QRHistoryEntry : MonoBehaviour
     public void OnHistoryEntryClick()
     {
         // The UI handler is notified before loading starts, the same order ProjectListEntry uses.
-        InstancedMonoBehaviour<UIHandler>.Instance.OnListEntryClick();
-        InstancedMonoBehaviour<RexReferenceLoader>.Instance.LoadReferenceStructure(content, false);
+        UIHandler.Instance.OnListEntryClick();
+        RexReferenceLoader.Instance.LoadReferenceStructure(content, false);
     }
 }

@@ -138,13 +138,13 @@ public class QRScanController : MonoBehaviour
         qrImageProvider = GetComponent<QRImageProvider>();
         qrScanner = GetComponent<QRScanner>();
 
-        if (InstancedMonoBehaviour<BuildSettings>.Instance.DisplayQRCodeDebugs)
+        if (BuildSettings.Instance.DisplayQRCodeDebugs)
         {
             InstantiateDebugObjects();
         }
 
         // When launched via deeplink, scanning starts disabled and waits for the activation event.
-        if (InstancedMonoBehaviour<UnityDeeplinkListener>.Instance.StartedViaDeeplink)
+        if (UnityDeeplinkListener.Instance.StartedViaDeeplink)
         {
             gameObject.SetActive(false);
         }
@@ -172,10 +172,10 @@ public class QRScanController : MonoBehaviour
     private void Update()
     {
         // Wait, if paused, the first start overlay is shown or no usable login is present
-        if (pause || firstStartOverlayActive || ((InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus ==
+        if (pause || firstStartOverlayActive || ((WebApiConnection.Instance.LoginStatus ==
                         WebApiConnection.LoginStates.PromoLoggedIn &&
                         !WebApiConnection.RexApi.ConnectionChecker.IsConnected) ||
-                        InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus ==
+                        WebApiConnection.Instance.LoginStatus ==
                     WebApiConnection.LoginStates.LoggedOut))
         {
             return;
@@ -293,7 +293,7 @@ public class QRScanController : MonoBehaviour
                 return;
             }
 
-            if (!InstancedMonoBehaviour<ObjectPlacementHandler>.Instance.PlaceAnchorOnQRCode(qrBounds.center.x,
+            if (!ObjectPlacementHandler.Instance.PlaceAnchorOnQRCode(qrBounds.center.x,
                 qrBounds.center.y, rootAnchorObject))
             {
                 Toast.ShowError(Localization.Instance.CurrentLocalization.ToastErrors.PleaseDetectPlane);
@@ -335,7 +335,7 @@ public class QRScanController : MonoBehaviour
             Quaternion.FromToRotation(rootAnchorObject.transform.GetChild(0).right, qrVectorRight) *
             dummyReferenceObject.transform.rotation;
 
-        if (InstancedMonoBehaviour<BuildSettings>.Instance.DisplayQRCodeDebugs)
+        if (BuildSettings.Instance.DisplayQRCodeDebugs)
         {
             if (!centerObject)
             {
@@ -405,7 +405,7 @@ public class QRScanController : MonoBehaviour
         foreach (var point in qrScanner.GetLastResultPoints())
         {
             Debug.Log("i = " + i);
-            InstancedMonoBehaviour<ObjectPlacementHandler>.Instance.PlaceHelperObject(point.x, point.y,
+            ObjectPlacementHandler.Instance.PlaceHelperObject(point.x, point.y,
                 debugObjects[i], parentObject);
             debugObjects[i].SetActive(true);
             i++;
@@ -422,10 +422,10 @@ public class QRScanController : MonoBehaviour
         GameObject debugStart = new GameObject();
         GameObject debugEnd = new GameObject();
         qrVectorRight = Vector3.zero;
-        var result = InstancedMonoBehaviour<ObjectPlacementHandler>.Instance.PlaceHelperObject(p1.x, p1.y, debugStart,
+        var result = ObjectPlacementHandler.Instance.PlaceHelperObject(p1.x, p1.y, debugStart,
             null);
         result &=
-            InstancedMonoBehaviour<ObjectPlacementHandler>.Instance.PlaceHelperObject(p2.x, p2.y, debugEnd, null);
+            ObjectPlacementHandler.Instance.PlaceHelperObject(p2.x, p2.y, debugEnd, null);
 
         // If either point misses a surface, the vector stays zero and the caller skips the
         // rotation.

@@ -4,7 +4,6 @@ using UnityEngine;
 using PelteRel.Rex.Web;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
-using PelteRel.Rex.Utils;
 using PelteRel.Rex.RexFileReader;
 using PelteRel.Rex.Localization;
 
@@ -82,7 +81,7 @@ public class RexProjectFileObject : MonoBehaviour
             return;
         }
 
-        InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadStarted(projectFileObject: this);
+        DownloadProgressIndicator.Instance.DownloadStarted(projectFileObject: this);
 
         // Read before the download so that a conversion failure can tell a corrupt cached copy
         // from a fresh download.
@@ -92,7 +91,7 @@ public class RexProjectFileObject : MonoBehaviour
         {
             Debug.Log("Got " + data?.Length + " bytes");
 
-            InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.DownloadFinished(projectFileObject: this);
+            DownloadProgressIndicator.Instance.DownloadFinished(projectFileObject: this);
 
             // A failed download counts as a failed file, so the container's completion check still
             // fires.
@@ -160,7 +159,7 @@ public class RexProjectFileObject : MonoBehaviour
         },
         (progress) =>
         {
-            InstancedMonoBehaviour<DownloadProgressIndicator>.Instance.UpdateProgress(projectFileObject: this, progress);
+            DownloadProgressIndicator.Instance.UpdateProgress(projectFileObject: this, progress);
         });
     }
 

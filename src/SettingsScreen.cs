@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using PelteRel.Rex.Utils;
 using PelteRel.Rex.EventMessaging;
 using PelteRel.Rex.Localization;
 
@@ -57,8 +56,8 @@ public class SettingsScreen : MonoBehaviour
         // its floor.
         WebApiConnection.RexApi.ProjectFileCache.ClearCache();
         WebApiConnection.RexApi.JsonFileCache.ClearCache();
-        InstancedMonoBehaviour<ProjectListLoader>.Instance.ProjectListCache.ClearCache();
-        InstancedMonoBehaviour<UIQRHistoryLoader>.Instance.QRHistoryCache.ClearCache();
+        ProjectListLoader.Instance.ProjectListCache.ClearCache();
+        UIQRHistoryLoader.Instance.QRHistoryCache.ClearCache();
         UpdateCacheSize();
     }
 
@@ -74,8 +73,8 @@ public class SettingsScreen : MonoBehaviour
         float totalCacheSize =
             WebApiConnection.RexApi.ProjectFileCache.TotalCachedFileSizeMB +
             WebApiConnection.RexApi.JsonFileCache.TotalCachedFileSizeMB +
-            InstancedMonoBehaviour<ProjectListLoader>.Instance.ProjectListCache.TotalCachedFileSizeMB +
-            InstancedMonoBehaviour<UIQRHistoryLoader>.Instance.QRHistoryCache.TotalCachedFileSizeMB;
+            ProjectListLoader.Instance.ProjectListCache.TotalCachedFileSizeMB +
+            UIQRHistoryLoader.Instance.QRHistoryCache.TotalCachedFileSizeMB;
 
         // Two decimals, for example 12.3456 MB shows as 12.35.
         cacheSize.text = initCacheSize.Replace("%SIZE%", totalCacheSize.ToString("F2"));
@@ -89,7 +88,7 @@ public class SettingsScreen : MonoBehaviour
         }
         versionNumber.text = initVersionNumber.Replace(
             "%VERSION_NR%",
-            InstancedMonoBehaviour<BuildSettings>.Instance.Version
+            BuildSettings.Instance.Version
         );
     }
 }

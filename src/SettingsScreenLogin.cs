@@ -3,7 +3,6 @@ using TMPro;
 using PelteRel.Rex.EventMessaging;
 using PelteRel.Rex.Localization;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
-using PelteRel.Rex.Utils;
 
 [RequireComponent(typeof(CanvasController))]
 public class SettingsScreenLogin : MonoBehaviour
@@ -34,11 +33,11 @@ public class SettingsScreenLogin : MonoBehaviour
         // The initial state comes from the current login status because the change event may
         // already have fired.
         loginCanvas.SetCanvasEnabled(
-            !(InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+            !(WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
         );
 
         logoutCanvas.SetCanvasEnabled(
-            InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn
+            WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn
         );
 
         EventManager.StartListening(
@@ -58,7 +57,7 @@ public class SettingsScreenLogin : MonoBehaviour
         Localization.Instance.OnLocalizationChanged += OnLocalizationChanged;
 
         // A screen that wakes after the login fills the name, as the state event has passed.
-        if (InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+        if (WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
         {
             ShowLoginUI((int)WebApiConnection.LoginStates.UserLoggedIn);
         }

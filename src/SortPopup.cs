@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PelteRel.Rex.EventMessaging;
-using PelteRel.Rex.Utils;
 using PelteRel.Rex.Web;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,7 +46,7 @@ public class SortPopup : MonoBehaviour
     {
         foreach (var toggle in sortOptionToggles)
         {
-            if (toggle.GetComponent<SortOption>().SortField == InstancedMonoBehaviour<ProjectListLoader>.Instance.SortField)
+            if (toggle.GetComponent<SortOption>().SortField == ProjectListLoader.Instance.SortField)
             {
                 toggle.isOn = true;
                 break;
@@ -56,7 +55,7 @@ public class SortPopup : MonoBehaviour
 
         foreach (var toggle in sortModeToggles)
         {
-            if (toggle.GetComponent<SortOrder>().SortingOrder == InstancedMonoBehaviour<ProjectListLoader>.Instance.SortOrder)
+            if (toggle.GetComponent<SortOrder>().SortingOrder == ProjectListLoader.Instance.SortOrder)
             {
                 toggle.isOn = true;
                 break;
@@ -72,10 +71,10 @@ public class SortPopup : MonoBehaviour
                     var latestSortField = toggle.GetComponent<SortOption>().SortField;
 
                     // Selecting the current field again does nothing.
-                    if (InstancedMonoBehaviour<ProjectListLoader>.Instance.SortField != latestSortField)
+                    if (ProjectListLoader.Instance.SortField != latestSortField)
                     {
-                        InstancedMonoBehaviour<ProjectListLoader>.Instance.SortField = latestSortField;
-                        InstancedMonoBehaviour<ProjectListLoader>.Instance.RefreshProjectList();
+                        ProjectListLoader.Instance.SortField = latestSortField;
+                        ProjectListLoader.Instance.RefreshProjectList();
                         SetCorrectSortingIcon();
                         // Inputs stay locked until ProjectListLoader unlocks them when the list
                         // result arrives.
@@ -94,10 +93,10 @@ public class SortPopup : MonoBehaviour
                     var latestSortOrder = toggle.GetComponent<SortOrder>().SortingOrder;
 
                     // Selecting the current direction again does nothing.
-                    if (InstancedMonoBehaviour<ProjectListLoader>.Instance.SortOrder != latestSortOrder)
+                    if (ProjectListLoader.Instance.SortOrder != latestSortOrder)
                     {
-                        InstancedMonoBehaviour<ProjectListLoader>.Instance.SortOrder = latestSortOrder;
-                        InstancedMonoBehaviour<ProjectListLoader>.Instance.RefreshProjectList();
+                        ProjectListLoader.Instance.SortOrder = latestSortOrder;
+                        ProjectListLoader.Instance.RefreshProjectList();
                         SetCorrectSortingIcon();
                         SetInteractable(false);
                     }
@@ -133,8 +132,8 @@ public class SortPopup : MonoBehaviour
 
     private void SetCorrectSortingIcon()
     {
-        var sortField = InstancedMonoBehaviour<ProjectListLoader>.Instance.SortField;
-        var order = InstancedMonoBehaviour<ProjectListLoader>.Instance.SortOrder;
+        var sortField = ProjectListLoader.Instance.SortField;
+        var order = ProjectListLoader.Instance.SortOrder;
 
         // Only Title and LastUpdated have icons; any other field leaves the previous sprite in
         // place.

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
-using PelteRel.Rex.Utils;
 
 /// <summary>
 /// Lists the models of the selected group as toggles and keeps at least one model visible by
@@ -48,7 +47,7 @@ public class UIModelsPerReferenceList : MonoBehaviour
             return;
         }
 
-        transformationContainer = InstancedMonoBehaviour<ObjectTransformationController>.Instance.SelectedTransformationContainer;
+        transformationContainer = ObjectTransformationController.Instance.SelectedTransformationContainer;
         var entries = transformationContainer.ProjectFileList;
 
         // A single model has nothing to toggle, so the button that opens this list is hidden.

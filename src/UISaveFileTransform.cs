@@ -1,7 +1,6 @@
 using UnityEngine;
 using PelteRel.Rex.EventMessaging;
 using static PelteRel.Rex.EventMessaging.EventDefinitions;
-using PelteRel.Rex.Utils;
 using UnityEngine.Events;
 
 /// <summary>
@@ -134,7 +133,7 @@ public class UISaveFileTransform : MonoBehaviour
     /// </summary>
     public void OnSaveFileTransformationClicked()
     {
-        InstancedMonoBehaviour<ObjectTransformationController>.Instance.SaveFileTransformation();
+        ObjectTransformationController.Instance.SaveFileTransformation();
     }
 
     private void OnQRScanSuccessful()

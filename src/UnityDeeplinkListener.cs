@@ -26,7 +26,7 @@ public class UnityDeeplinkListener : InstancedMonoBehaviour<UnityDeeplinkListene
         this.linkActivation = linkActivation;
 
         // If scenes are still loading, handling waits for the AllScenesLoaded event instead.
-        if (InstancedMonoBehaviour<SceneLoader>.Instance.AllScenesLoaded)
+        if (SceneLoader.Instance.AllScenesLoaded)
         {
             CheckIfDeeplinkAndHandleIt();
         }
@@ -71,7 +71,7 @@ public class UnityDeeplinkListener : InstancedMonoBehaviour<UnityDeeplinkListene
         linkActivation = null;
         StartedViaDeeplink = true;
 
-        if (InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus
+        if (WebApiConnection.Instance.LoginStatus
             == WebApiConnection.LoginStates.LoggedOut)
         {
             Debug.Log(name + " wait for login");
@@ -82,7 +82,7 @@ public class UnityDeeplinkListener : InstancedMonoBehaviour<UnityDeeplinkListene
         else
         {
             Debug.Log(name + " logged in");
-            HandleLogin((int) InstancedMonoBehaviour<WebApiConnection>.Instance.LoginStatus);
+            HandleLogin((int) WebApiConnection.Instance.LoginStatus);
         }
     }
 
