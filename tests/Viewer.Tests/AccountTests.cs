@@ -9,7 +9,7 @@ namespace Viewer.Tests
 {
     /// <summary>Jobs 2–6, 15 and 18 (sign-in, project list, settings, sidebar) and the AR/language part of job 1.</summary>
     [Collection("Engine")]
-    public class AccountJobTests
+    public class AccountTests
     {
         private static string Prefs => File.ReadAllText(Path.Combine(Player.DataPath, "PlayerPrefs.json"));
 

@@ -6,7 +6,7 @@ using Xunit;
 namespace Viewer.Tests
 {
     [Collection("Engine")]
-    public class TagJobTests
+    public class TagTests
     {
         private const string Tag = "https://rex.rexserver.example/rex-gateway/api/v2/rexReferences/";
         private const string OtherLink = "https://example.com/not/a/rex/reference/link/at/all";

@@ -3,7 +3,7 @@ using Xunit;
 namespace Viewer.Tests
 {
     [Collection("Engine")]
-    public class StartJobTests
+    public class StartTests
     {
         [Fact]
         public void StartShowsMainCanvasAndFirstLaunchOverlayUntilAChoice()

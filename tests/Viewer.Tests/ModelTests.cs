@@ -11,7 +11,7 @@ namespace Viewer.Tests
 {
     /// <summary>Jobs 7, 11, 12, 13 and 17: opening projects and the demo, moving, hiding and fading models, saving placement.</summary>
     [Collection("Engine")]
-    public class ModelJobTests
+    public class ModelTests
     {
         private const string Api = "https://rex.rexserver.example/rex-gateway/api/v2/";
 

@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 namespace Viewer.Tests
 {
     [Collection("Engine")]
-    public class DeviceJobTests
+    public class DeviceTests
     {
         [Fact]
         public void PhotoFlashesHidesTheUiAndSavesAJpgTurnedToTheDevice()
