@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    /// <summary>Jobs 2–6, 15 and 18 (sign-in, project list, settings, sidebar) and the AR/language part of job 1.</summary>
+    /// <summary>Sign-in, project list, settings and sidebar, and the AR scene and language chosen at start.</summary>
     [Collection("Engine")]
     public class AccountTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Viewer.Tests
 {
-    /// <summary>Jobs 7, 11, 12, 13 and 17: opening projects and the demo, moving, hiding and fading models, saving placement.</summary>
+    /// <summary>Opening projects and the demo, moving, hiding and fading models, saving placement.</summary>
     [Collection("Engine")]
     public class ModelTests
     {
