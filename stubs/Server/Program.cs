@@ -224,7 +224,7 @@ class Store
 
     public Store(string dir)
     {
-        this.dir = System.IO.Path.GetFullPath(dir);
+        this.dir = Path.GetFullPath(dir);
         Users = Load<User>("users.json");
         Projects = Load<Project>("projects.json");
         References = Load<Reference>("references.json");
@@ -232,12 +232,12 @@ class Store
     }
 
     private List<T> Load<T>(string name) => JsonSerializer.Deserialize<List<T>>(
-        File.ReadAllText(System.IO.Path.Combine(dir, name)), new JsonSerializerOptions(JsonSerializerDefaults.Web));
+        File.ReadAllText(Path.Combine(dir, name)), new JsonSerializerOptions(JsonSerializerDefaults.Web));
 
     public User FindUser(string id) => id == null ? null : id == User.Guest.Id ? User.Guest : Users.FirstOrDefault(u => u.Id == id);
     public Project Project(long id) => Projects.FirstOrDefault(p => p.Id == id);
     public Reference Reference(long id) => References.First(r => r.Id == id);
-    public string FilePath(FileEntry f) => System.IO.Path.Combine(dir, "files", f.Path);
+    public string FilePath(FileEntry f) => Path.Combine(dir, "files", f.Path);
 
     public bool CanRead(User u, Project p) => p.Demo || (u != User.Guest &&
         (p.Owner == u.Username || (p.ReadShared ?? []).Contains(u.Username) || (p.WriteShared ?? []).Contains(u.Username)));
