@@ -40,5 +40,5 @@ public static class WebApiConfiguration
     /// <summary>
     /// Ties the key to this device, so data stored with it cannot be read on another device.
     /// </summary>
-    public static readonly string AESPassword = Md5.ComputeHash(AESSecret + UnityEngine.SystemInfo.deviceUniqueIdentifier);
+    public static readonly string AESPassword = Md5.ComputeHash(AESSecret + SystemInfo.deviceUniqueIdentifier);
 }

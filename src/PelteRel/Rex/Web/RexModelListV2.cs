@@ -6,7 +6,7 @@ namespace PelteRel.Rex.Web
     /// <summary>
     /// v2 Model
     /// </summary>
-    [System.Serializable]
+    [Serializable]
     public class RexModelListV2
     {
         [JsonProperty("_embedded")]
@@ -19,7 +19,7 @@ namespace PelteRel.Rex.Web
         public PageDefinition Page;
     }
 
-    [System.Serializable]
+    [Serializable]
     public class PageDefinition
     {
         public int size { get; set; }

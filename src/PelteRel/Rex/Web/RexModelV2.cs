@@ -6,7 +6,7 @@ namespace PelteRel.Rex.Web
     /// <summary>
     /// v2 Model
     /// </summary>
-    [System.Serializable]
+    [Serializable]
     public class RexModelV2
     {
         [JsonProperty("dateCreated")]

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace PelteRel.Rex.Web
 {
-    [System.Serializable]
+    [Serializable]
     public class RexProjectListV2
     {
         public RexProjectListV2()

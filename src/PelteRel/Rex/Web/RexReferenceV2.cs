@@ -55,7 +55,7 @@ namespace PelteRel.Rex.Web
         [JsonIgnore]
         public bool HasFileTransformation { get { return FileTransformation != null; } }
 
-        public void SetFileTransformation(UnityEngine.Vector3 position, UnityEngine.Vector3 rotation, float scale)
+        public void SetFileTransformation(Vector3 position, Vector3 rotation, float scale)
         {
             FileTransformation = new FileTransformation();
             FileTransformation.Position = new Position { Type = "Point", Coordinates = new float[] { position.x, position.z, position.y } };

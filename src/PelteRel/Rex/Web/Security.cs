@@ -17,7 +17,7 @@ namespace PelteRel.Rex.Web
         {
             // Base64 without a key, so the round trip returns the input exactly. Example: "ab"
             // becomes "YWI=". A null input throws.
-            var textBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
+            var textBytes = Encoding.UTF8.GetBytes(plainText);
             return Convert.ToBase64String(textBytes);
         }
 
@@ -30,7 +30,7 @@ namespace PelteRel.Rex.Web
         {
             // Input that is not valid Base64 throws FormatException.
             var textBytes = Convert.FromBase64String(obfuscatedText);
-            return System.Text.Encoding.UTF8.GetString(textBytes);
+            return Encoding.UTF8.GetString(textBytes);
         }
     }
 }
