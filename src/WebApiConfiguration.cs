@@ -22,7 +22,7 @@ public static class WebApiConfiguration
     /// <summary>
     /// Size is given in megabytes.
     /// </summary>
-    public const float FileCacheSize = (1024f); // MB
+    public const float FileCacheSize = 1024f; // MB
     public static readonly string FileCacheFolder = Path.Combine(Application.persistentDataPath, "filecache");
     public static readonly string JSONCacheFolder = Path.Combine(FileCacheFolder, "json");
     public static readonly string HistoryCacheFolder = Path.Combine(FileCacheFolder, "lists");

@@ -38,7 +38,7 @@ public class WebApiConnection : InstancedMonoBehaviour<WebApiConnection>
         InitializeInstance();
 
         RexApi = new RexWebApiV2(WebApiConfiguration.RexServerAddress);
-        RexApi.SetupProjectFileCaching(1024, WebApiConfiguration.FileCacheFolder, true);           // Cache project files
+        RexApi.SetupProjectFileCaching(WebApiConfiguration.FileCacheSize, WebApiConfiguration.FileCacheFolder, true);           // Cache project files
         RexApi.SetupJsonFileCaching(WebApiConfiguration.JSONCacheFolder,false); // Setting up json caching - enabled once a user logs in
         EventManager.StartListening(EventDefinitions.LoginEvents.ButtonLogin.GetEventID(), OnButtonLoginEvent);
         EventManager.StartListening(EventDefinitions.LoginEvents.ButtonFacebookLogin.GetEventID(), OnButtonLoginFacebookUserEvent);
