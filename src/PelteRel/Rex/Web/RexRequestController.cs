@@ -379,7 +379,7 @@ namespace PelteRel.Rex.Web
             }
 
             request.RefreshAuthHeader();
-            var requestAsyncOperation = request.WebRequest.SendWebRequest();
+            request.WebRequest.SendWebRequest();
             // The timeout clock starts only once the request is actually sent, so time spent in
             // the queue does not count.
             request.ResetTimeoutTimer();
