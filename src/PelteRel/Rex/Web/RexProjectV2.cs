@@ -43,16 +43,16 @@ namespace PelteRel.Rex.Web
             RexProjectMetaDataV2 result = new RexProjectMetaDataV2();
             result.Links = new ProjectLinks
             {
-                Project = this.Links.Project,
-                ProjectAcls = this.Links.ProjectAcls,
-                ProjectFiles = this.Links.ProjectFiles,
-                RexReferences = this.Links.RexReferences,
-                RootRexReference = this.Links.RootRexReference,
-                Self = new ProjectListSelf { Href = this.Links.Self?.Href },
-                ThumbnailDownload = new ProjectListSelf { Href = this.Links.ThumbnailDownload?.Href }
+                Project = Links.Project,
+                ProjectAcls = Links.ProjectAcls,
+                ProjectFiles = Links.ProjectFiles,
+                RexReferences = Links.RexReferences,
+                RootRexReference = Links.RootRexReference,
+                Self = new ProjectListSelf { Href = Links.Self?.Href },
+                ThumbnailDownload = new ProjectListSelf { Href = Links.ThumbnailDownload?.Href }
             };
-            result.Name = this.Name;
-            result.Owner = this.Owner;
+            result.Name = Name;
+            result.Owner = Owner;
             return result;
         }
     }
