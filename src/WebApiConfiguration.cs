@@ -22,7 +22,7 @@ public static class WebApiConfiguration
     /// <summary>
     /// Size is given in megabytes.
     /// </summary>
-    public const float FileCacheSize = (1024f); // MB
+    public const float FileCacheSize = 1024f; // MB
     public static readonly string FileCacheFolder = Path.Combine(Application.persistentDataPath, "filecache");
     public static readonly string JSONCacheFolder = Path.Combine(FileCacheFolder, "json");
     public static readonly string HistoryCacheFolder = Path.Combine(FileCacheFolder, "lists");
@@ -40,5 +40,5 @@ public static class WebApiConfiguration
     /// <summary>
     /// Ties the key to this device, so data stored with it cannot be read on another device.
     /// </summary>
-    public static readonly string AESPassword = Md5.ComputeHash(AESSecret + UnityEngine.SystemInfo.deviceUniqueIdentifier);
+    public static readonly string AESPassword = Md5.ComputeHash(AESSecret + SystemInfo.deviceUniqueIdentifier);
 }
