@@ -33,7 +33,7 @@ public class SettingsScreenLogin : MonoBehaviour
         // The initial state comes from the current login status because the change event may
         // already have fired.
         loginCanvas.SetCanvasEnabled(
-            !(WebApiConnection.Instance.LoginStatus == WebApiConnection.LoginStates.UserLoggedIn)
+            WebApiConnection.Instance.LoginStatus != WebApiConnection.LoginStates.UserLoggedIn
         );
 
         logoutCanvas.SetCanvasEnabled(
