@@ -25,8 +25,8 @@ public class UIToolbox : MonoBehaviour
         canvasController = GetComponent<CanvasController>();
 
         // The scale button shows the mode a tap switches to, not the mode now active.
-        EventManager.StartListeningInt(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ButtonToggleScaleMode), OnScaleModeChanged);
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.AllScenesLoaded), () =>
+        EventManager.StartListeningInt(EventDefinitions.ARScreenEvents.ButtonToggleScaleMode.GetEventID(), OnScaleModeChanged);
+        EventManager.StartListening(EventDefinitions.AppStatus.AllScenesLoaded.GetEventID(), () =>
         {
             // Without AR the scale and placement buttons are hidden, and the layers button takes
             // over the placement button's spot.
