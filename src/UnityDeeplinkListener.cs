@@ -86,7 +86,7 @@ public class UnityDeeplinkListener : InstancedMonoBehaviour<UnityDeeplinkListene
         }
     }
 
-    private void HandleLogin(int arg0)
+    private void HandleLogin(int loginStatus)
     {
         EventManager.StopListeningInt(LoginEvents.LoginStateChanged.GetEventID(), HandleLogin);
 
