@@ -31,8 +31,8 @@ public class UIModelsPerReferenceEntry : MonoBehaviour
         return toggle;
     }
 
-    public void OnToggle(bool toggle)
+    public void OnToggle(bool isOn)
     {
-        rexProjectFile.IsRendererEnabled = toggle;
+        rexProjectFile.IsRendererEnabled = isOn;
     }
 }
