@@ -143,7 +143,7 @@ namespace UnityEngine
         {
             get
             {
-                if (sharedMaterial == null) sharedMaterial = new Material((Shader)null);
+                if (sharedMaterial == null) sharedMaterial = new Material(null);
                 return sharedMaterial;
             }
             set => sharedMaterial = value;
