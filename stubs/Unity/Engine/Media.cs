@@ -6,8 +6,12 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
+        private Color32[] pixels;
+
         public virtual int width { get; set; }
         public virtual int height { get; set; }
+
+        internal Color32[] Pixels => pixels != null && pixels.Length == width * height ? pixels : (pixels = new Color32[width * height]);
     }
 
     public sealed class Shader : Object

@@ -17,8 +17,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private Color32[] pixels;
-
         public static RenderTexture active { get; set; }
 
         public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
@@ -34,14 +32,10 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        internal Color32[] Pixels => pixels != null && pixels.Length == width * height ? pixels : (pixels = new Color32[width * height]);
     }
 
     public class Texture2D : Texture
     {
-        private Color32[] pixels;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -49,8 +43,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        internal Color32[] Pixels => pixels != null && pixels.Length == width * height ? pixels : (pixels = new Color32[width * height]);
 
         /// <summary>Copies a rectangle of RenderTexture.active to (destX, destY) of this texture.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
