@@ -93,27 +93,15 @@ namespace PelteRel.Rex.Localization
                     var entries = new List<string>();
                     foreach (var text in texts)
                     {
-#if UNITY_2021_1_OR_NEWER
                         entries.Add(text.Name);
-#else
-                        entries.Add(((MemberInfo)text).Name);
-#endif
                     }
-#if UNITY_2021_1_OR_NEWER
                     allMappings.Add(new PropertyMapping(cat.Name, entries));
-#else
-                    allMappings.Add(new PropertyMapping(((MemberInfo)cat).Name, entries));
-#endif
                 }
 
                 // YAML file does not match with representation
                 catch (NullReferenceException)
                 {
-#if UNITY_2021_1_OR_NEWER
                     Debug.LogError(this.GetType().Name + ": Each category must have at least one text defined");
-#else
-                    Debug.LogError(((MemberInfo)this.GetType()).Name + ": Each category must have at least one text defined");
-#endif
                     TriggerErrorEvent("Category without text found");
                 }
             }
@@ -141,11 +129,7 @@ namespace PelteRel.Rex.Localization
             // YAML file does not match with representation
             if (localizedTextObject == null)
             {
-#if UNITY_2021_1_OR_NEWER
                 Debug.LogError(this.GetType().Name + ": Object was not found in YAML file, does it match your representation?");
-#else
-                Debug.LogError(((MemberInfo)this.GetType()).Name + ": Object was not found in YAML file, does it match your representation?");
-#endif
                 TriggerErrorEvent("YAML and representation do not match");
                 return false;
             }
@@ -203,11 +187,7 @@ namespace PelteRel.Rex.Localization
             {
                 if (!usingDefault)
                 {
-#if UNITY_2021_1_OR_NEWER
                     Debug.LogError(this.GetType().Name + ": No Localization for " + fileName + " found, using default en");
-#else
-                    Debug.LogError(((MemberInfo)this.GetType()).Name + ": No Localization for " + fileName + " found, using default en");
-#endif
                     TriggerErrorEvent("No Localization found, using default");
                     return GetLocalization(
                         fileName: defaultFile,
@@ -216,11 +196,7 @@ namespace PelteRel.Rex.Localization
                 }
                 else
                 {
-#if UNITY_2021_1_OR_NEWER
                     Debug.LogError(this.GetType().Name + ": No Localization for " + fileName + " (should be default) found");
-#else
-                    Debug.LogError(((MemberInfo)this.GetType()).Name + ": No Localization for " + fileName + " (should be default) found");
-#endif
                     TriggerErrorEvent("No Localization found, see console");
                     return null;
                 }
@@ -243,11 +219,7 @@ namespace PelteRel.Rex.Localization
                 // seems to be in parsing the YAML file
                 if (e.InnerException == null)
                 {
-#if UNITY_2021_1_OR_NEWER
                     Debug.LogError(this.GetType().Name + ": YAML file cannot be parsed, is it valid?");
-#else
-                    Debug.LogError(((MemberInfo)this.GetType()).Name + ": YAML file cannot be parsed, is it valid?");
-#endif
                     if (editorCall)
                     {
                         TriggerErrorEvent("YAML file cannot be parsed");
@@ -257,11 +229,7 @@ namespace PelteRel.Rex.Localization
                 // probably it cannot be mapped to class with given representation
                 else
                 {
-#if UNITY_2021_1_OR_NEWER
                     Debug.LogError(this.GetType().Name + ": " + e.InnerException.Message + " in YAML file. Does it match with your representation?");
-#else
-                    Debug.LogError(((MemberInfo)this.GetType()).Name + ": " + e.InnerException.Message + " in YAML file. Does it match with your representation?");
-#endif
                     if (editorCall)
                     {
                         TriggerErrorEvent("YAML and Representation might not match, see console");
