@@ -170,8 +170,8 @@ namespace PelteRel.Rex.Localization
                 {
                     continue;
                 }
-                var isLocalizationAvailable = Resources.Load(Path.Combine(ResourcesFolderName, file)) as TextAsset;
-                if (isLocalizationAvailable != null)
+                var localizationFile = Resources.Load(Path.Combine(ResourcesFolderName, file)) as TextAsset;
+                if (localizationFile != null)
                 {
                     ret.Add(supported);
                 }
