@@ -41,8 +41,8 @@ namespace PelteRel.Rex.EventMessaging {
 
                     if (!eventManager)
                     {
-                        var obj = new GameObject("EventManager");
-                        eventManager = obj.AddComponent<EventManager>();
+                        var managerObject = new GameObject("EventManager");
+                        eventManager = managerObject.AddComponent<EventManager>();
                     }
 
                     // Init runs only when the cached reference was missing; dictionaries are

@@ -64,9 +64,8 @@ namespace PelteRel.Rex.EventMessaging
         /// <returns>String representing all event mappings</returns>
         public static string Print()
         {
-            var r = EventMappings;
             string str = string.Empty;
-            foreach (var eventMapping in r)
+            foreach (var eventMapping in EventMappings)
             {
                 str += eventMapping.ToString();
             }
