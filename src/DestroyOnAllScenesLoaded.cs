@@ -6,12 +6,12 @@ public class DestroyOnAllScenesLoaded : MonoBehaviour
     private void Awake()
     {
         // Lives only until every scene has loaded, then removes its own object.
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.AllScenesLoaded), ExistenceIsPain);
+        EventManager.StartListening(EventDefinitions.AppStatus.AllScenesLoaded.GetEventID(), ExistenceIsPain);
     }
 
     void ExistenceIsPain()
     {
-        Destroy(this.gameObject);
+        Destroy(gameObject);
     }
 
     /// <summary>
@@ -19,6 +19,6 @@ public class DestroyOnAllScenesLoaded : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        EventManager.StopListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.AllScenesLoaded), ExistenceIsPain);
+        EventManager.StopListening(EventDefinitions.AppStatus.AllScenesLoaded.GetEventID(), ExistenceIsPain);
     }
 }

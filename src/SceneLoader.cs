@@ -45,7 +45,7 @@ public class SceneLoader : InstancedMonoBehaviour<SceneLoader>
 
         // The event fires before the flag is set, so listeners still read AllScenesLoaded as
         // false.
-        EventManager.TriggerEvent(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.AllScenesLoaded));
+        EventManager.TriggerEvent(EventDefinitions.AppStatus.AllScenesLoaded.GetEventID());
         AllScenesLoaded = true;
     }
 
