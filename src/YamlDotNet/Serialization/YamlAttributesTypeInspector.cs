@@ -20,7 +20,7 @@ namespace YamlDotNet.Serialization {
             this.innerTypeDescriptor = innerTypeDescriptor;
         }
 
-        public override IEnumerable<IPropertyDescriptor> GetProperties(System.Type type, object container) {
+        public override IEnumerable<IPropertyDescriptor> GetProperties(Type type, object container) {
             // Properties marked YamlIgnore are dropped. OrderBy is stable, so properties with
             // equal Order keep the inner inspector's order.
             return innerTypeDescriptor.GetProperties(type, container)

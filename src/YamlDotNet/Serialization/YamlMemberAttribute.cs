@@ -8,11 +8,11 @@ namespace YamlDotNet.Serialization {
     /// Only properties can carry this attribute; YamlIgnore also accepts fields.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
-    public sealed class YamlMemberAttribute : System.Attribute {
+    public sealed class YamlMemberAttribute : Attribute {
         public YamlMemberAttribute()
         {
             // Any leaves the choice of scalar style to the emitter unless a style is set.
-            ScalarStyle = YamlDotNet.Core.ScalarStyle.Any;
+            ScalarStyle = ScalarStyle.Any;
             ApplyNamingConventions = true;
         }
 
@@ -20,7 +20,7 @@ namespace YamlDotNet.Serialization {
         /// Chains to the parameterless constructor so ScalarStyle and ApplyNamingConventions keep
         /// their defaults.
         /// </summary>
-        public YamlMemberAttribute(System.Type serializeAs)
+        public YamlMemberAttribute(Type serializeAs)
             : this()
         {
             SerializeAs = serializeAs;
@@ -30,7 +30,7 @@ namespace YamlDotNet.Serialization {
         /// Determines if this member should be serialized/deserialized as another type. 
         /// This member must be assignable from the given values.
         /// </summary>
-        public System.Type SerializeAs { get; set; }
+        public Type SerializeAs { get; set; }
 
         /// <summary>
         /// The order in which the member is serialized. Default is 0; Lower values are serialized first.
