@@ -8,12 +8,12 @@ public class DeleteAllChildrenOnARSceneExit : MonoBehaviour
 
     void Awake()
     {
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), OnArSceneReset);
+        EventManager.StartListening(EventDefinitions.ARScreenEvents.ResetARScene.GetEventID(), OnArSceneReset);
     }
 
     void OnDestroy()
     {
-        EventManager.StopListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), OnArSceneReset);
+        EventManager.StopListening(EventDefinitions.ARScreenEvents.ResetARScene.GetEventID(), OnArSceneReset);
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ public class DeviceOrientationListener : MonoBehaviour
 
     private void Awake()
     {
-        EventManager.StartListeningInt(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.DeviceOrientationChanged), (orientation) =>
+        EventManager.StartListeningInt(EventDefinitions.AppStatus.DeviceOrientationChanged.GetEventID(), (orientation) =>
         {
             Debug.Log("Device Orientation changed to " + (DeviceOrientation)orientation);
         });
@@ -30,7 +30,7 @@ public class DeviceOrientationListener : MonoBehaviour
         if (validOrientations.Contains(deviceOrientation))
         {
             CurrentDeviceOrientation = deviceOrientation;
-            EventManager.TriggerEventInt(EventDefinitionEnumExtension.GetEventID(EventDefinitions.AppStatus.DeviceOrientationChanged), (int)CurrentDeviceOrientation);
+            EventManager.TriggerEventInt(EventDefinitions.AppStatus.DeviceOrientationChanged.GetEventID(), (int)CurrentDeviceOrientation);
         }
     }
 }

@@ -11,7 +11,7 @@ public class DisableCanvasDuringPhoto : MonoBehaviour
         canvasController = GetComponent<CanvasController>();
 
         // Hides this canvas while a photo is being captured and shows it again afterwards.
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.CapturePhoto), (bool active) =>
+        EventManager.StartListening(EventDefinitions.ARScreenEvents.CapturePhoto.GetEventID(), (bool active) =>
         {
             canvasController.SetCanvasEnabled(!active);
         });

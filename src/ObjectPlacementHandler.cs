@@ -109,7 +109,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
 
         Debug.Log("StartPlacement" + (fixedRealWorldAnchor ? " anchored at fixed point" : " anchoring on hit plane"));
 
-        EventManager.TriggerEvent(EventDefinitionEnumExtension.GetEventID<EventDef.ARScreenEvents>(EventDef.ARScreenEvents.SnappingPlacementActive), true);
+        EventManager.TriggerEvent(EventDef.ARScreenEvents.SnappingPlacementActive.GetEventID(), true);
 
         // A fixed anchor from a QR code keeps the anchor and only updates the transform.
         if (fixedRealWorldAnchor)
@@ -387,7 +387,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         }
 
         /* Activate DARScreenControl again */
-        EventManager.TriggerEvent(EventDefinitionEnumExtension.GetEventID<EventDef.ARScreenEvents>(EventDef.ARScreenEvents.SnappingPlacementActive), false);
+        EventManager.TriggerEvent(EventDef.ARScreenEvents.SnappingPlacementActive.GetEventID(), false);
 
         Debug.Log("Stop placement coroutine");
     }

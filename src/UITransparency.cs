@@ -5,7 +5,7 @@ using UnityEngine.UI;
 [RequireComponent(typeof(CanvasController))]
 public class UITransparency : MonoBehaviour
 {
-    private static readonly string transparencyChangedEventID = EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.SliderTransparencyChanged);
+    private static readonly string transparencyChangedEventID = EventDefinitions.ARScreenEvents.SliderTransparencyChanged.GetEventID();
 
     [SerializeField] private CanvasController canvasControllerSlider = null;
     [SerializeField] private Slider transparencySlider = null;
@@ -24,13 +24,13 @@ public class UITransparency : MonoBehaviour
 
         // A scene reset hides both the slider and the whole control until viewable files load
         // again.
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), () =>
+        EventManager.StartListening(EventDefinitions.ARScreenEvents.ResetARScene.GetEventID(), () =>
         {
             DisableSlider();
             canvasController.SetCanvasEnabled(false);
         });
 
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.OnViewableFilesLoaded), () =>
+        EventManager.StartListening(EventDefinitions.ARScreenEvents.OnViewableFilesLoaded.GetEventID(), () =>
         {
             canvasController.SetCanvasEnabled(true);
         });
