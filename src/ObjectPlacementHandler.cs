@@ -159,7 +159,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         cameraCullingMask.ShowModelOnly();
     }
 
-    public void OnLeanFingerUp(Lean.Touch.LeanFinger fingerTouch)
+    public void OnLeanFingerUp(LeanFinger fingerTouch)
     {
         // Touches that started or ended on UI never place the model.
         if (fingerTouch.StartedOverGui || fingerTouch.IsOverGui)
