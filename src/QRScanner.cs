@@ -17,11 +17,11 @@ public class QRScanner : MonoBehaviour
     /// </summary>
     public bool DecodeQRCode(QRImageProvider.QRImage qrImage, out Bounds qrBounds, out string text)
     {
-        var binarizer = new ZXing.Color32LuminanceSource(qrImage.Image, qrImage.Width, qrImage.Height);
-        var hb = new ZXing.Common.HybridBinarizer(binarizer);
-        var bb = new ZXing.BinaryBitmap(hb);
+        var luminanceSource = new ZXing.Color32LuminanceSource(qrImage.Image, qrImage.Width, qrImage.Height);
+        var binarizer = new ZXing.Common.HybridBinarizer(luminanceSource);
+        var bitmap = new ZXing.BinaryBitmap(binarizer);
 
-        var result = reader.decode(bb);
+        var result = reader.decode(bitmap);
 
         if (result != null)
         {
@@ -30,7 +30,7 @@ public class QRScanner : MonoBehaviour
             lastResultPoints = new List<Vector3>();
 
             // The bounds start at the first point so Encapsulate does not include the origin.
-            var b = new Bounds
+            var bounds = new Bounds
             {
                 center = new Vector3(points[0].X, qrImage.Height - points[0].Y, 0) * qrImage.RenderTextureDownScale
             };
@@ -38,10 +38,10 @@ public class QRScanner : MonoBehaviour
             {
                 Vector3 p = new Vector3(point.X, qrImage.Height - point.Y, 0) * qrImage.RenderTextureDownScale;
                 lastResultPoints.Add(p);
-                b.Encapsulate(p);
+                bounds.Encapsulate(p);
             }
 
-            qrBounds = b;
+            qrBounds = bounds;
             // Null text becomes empty so callers can use string methods.
             text = result.Text ?? string.Empty;
 
