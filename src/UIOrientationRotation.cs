@@ -54,12 +54,12 @@ public class UIOrientationRotation : MonoBehaviour
             // A new target starts from rest instead of carrying speed over from the previous turn.
             velocity = 0.0f;
             
-            DeviceOrientation orientatin = (DeviceOrientation) orientationValue;
-            if (orientatin == DeviceOrientation.LandscapeLeft)
+            DeviceOrientation orientation = (DeviceOrientation) orientationValue;
+            if (orientation == DeviceOrientation.LandscapeLeft)
             {
                 rotationToApply = rotationLandscapeLeft;
             }
-            else if (orientatin == DeviceOrientation.LandscapeRight)
+            else if (orientation == DeviceOrientation.LandscapeRight)
             {
                 rotationToApply = rotationLandscapeRight;
             }
