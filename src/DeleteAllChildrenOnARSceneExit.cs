@@ -19,9 +19,9 @@ public class DeleteAllChildrenOnARSceneExit : MonoBehaviour
     /// <summary>
     /// Excluded children outlive every AR scene reset.
     /// </summary>
-    public void ExcludeChildObject(GameObject o)
+    public void ExcludeChildObject(GameObject childObject)
     {
-        excludeChildren.Add(o.transform);
+        excludeChildren.Add(childObject.transform);
     }
 
     private void OnArSceneReset()
