@@ -17,8 +17,8 @@ public class ObjectPlacementARKit : ObjectPlacement
 
     protected override bool HitARPlane(float screenX, float screenY, bool infinitePlane, out bool isVerticalPlane, out Vector3 hitPosition)
     {
-        Quaternion temp = Quaternion.identity;
-        return HitARPlane(screenX, screenY, infinitePlane, out isVerticalPlane, out hitPosition, out temp);
+        Quaternion hitRotation = Quaternion.identity;
+        return HitARPlane(screenX, screenY, infinitePlane, out isVerticalPlane, out hitPosition, out hitRotation);
     }
 
     protected override bool HitARPlane(float screenX, float screenY, bool infinitePlane, out bool isVerticalPlane, out Vector3 hitPosition, out Quaternion hitRotation)
@@ -107,8 +107,8 @@ public class ObjectPlacementARKit : ObjectPlacement
 
             // Distance between the normal and world up: 0 for a floor, about 1.41 for a wall, so
             // over 0.2 treats a surface tilted beyond roughly 11.5 degrees as vertical.
-            float dot = (Vector3.up - up).magnitude;
-            isVerticalPlane = dot > 0.2;
+            float distanceFromUp = (Vector3.up - up).magnitude;
+            isVerticalPlane = distanceFromUp > 0.2;
 
             return true;
         }
