@@ -176,7 +176,7 @@ public class CapturePhoto : MonoBehaviour
             Color32[] origPixels = backgroundScreen.GetPixels32();
             Color32[] rotatedPixels = new Color32[resWidth * resHeight];
             
-            int absX, absY;
+            int rotatedIndex, sourceIndex;
 
             bool invert = DeviceOrientationListener.CurrentDeviceOrientation == DeviceOrientation.LandscapeRight;
             for (int j = 0; j < resHeight; ++j)
@@ -185,14 +185,14 @@ public class CapturePhoto : MonoBehaviour
                 {
                     // Source pixel (i, j) goes to column j counted from the right of rotated row
                     // i; e.g. width 4, height 3, pixel (0,0) lands at index 2.
-                    absX = (i + 1) * (resHeight) - j - 1;
+                    rotatedIndex = (i + 1) * (resHeight) - j - 1;
                     // For LandscapeRight the source index is mirrored from the end, which adds a
                     // further 180 degree turn.
-                    absY = (invert)
+                    sourceIndex = (invert)
                         ? origPixels.Length - 1 - (j * resWidth + i)
                         : j * resWidth + i;
                         
-                    rotatedPixels[absX] = origPixels[absY];
+                    rotatedPixels[rotatedIndex] = origPixels[sourceIndex];
                 }
             }
         
