@@ -209,11 +209,11 @@ public class ObjectTransformationController : InstancedMonoBehaviour<ObjectTrans
 
 	private void HandleRotation()
 	{
-		Vector2 twoFingerDragDelta = LeanGesture.GetScaledDelta();
+		Vector2 dragDelta = LeanGesture.GetScaledDelta();
 		
 		// Scales horizontal movement by the screen's width-to-height ratio so equal finger travel
 		// turns the model about equally on both axes.
-		twoFingerDragDelta.x *= aspectRatio;
+		dragDelta.x *= aspectRatio;
 		
 		if(ARChecker.ARMode != RexARSupportMode.NoARSupport) {
 			switch(DeviceOrientationListener.CurrentDeviceOrientation) {
@@ -224,43 +224,43 @@ public class ObjectTransformationController : InstancedMonoBehaviour<ObjectTrans
 				// In landscape the screen axes are swapped relative to the device, so x and y are
 				// exchanged with one sign flipped to keep the turn direction matching the finger.
 				case DeviceOrientation.LandscapeLeft:
-					float temp = twoFingerDragDelta.x;
-					twoFingerDragDelta.x = -1 * twoFingerDragDelta.y;
-					twoFingerDragDelta.y = temp;
+					float temp = dragDelta.x;
+					dragDelta.x = -1 * dragDelta.y;
+					dragDelta.y = temp;
 					break;
 				case DeviceOrientation.LandscapeRight:
-					temp = twoFingerDragDelta.x;
-					twoFingerDragDelta.x = twoFingerDragDelta.y;
-					twoFingerDragDelta.y = -1 * temp;
+					temp = dragDelta.x;
+					dragDelta.x = dragDelta.y;
+					dragDelta.y = -1 * temp;
 					break;
 				default:
 					break;
 			}
 		}
 
-		twoFingerDragDelta *= -1 * objectTransformationConfig.rotationSensitivity;
+		dragDelta *= -1 * objectTransformationConfig.rotationSensitivity;
 
 		// Ignores tiny movements after sensitivity is applied, so a resting finger does not make
 		// the model drift.
-		if(twoFingerDragDelta.magnitude < objectTransformationConfig.rotationThreshold) {
+		if(dragDelta.magnitude < objectTransformationConfig.rotationThreshold) {
 			return;
 		}
 
 		if(ARChecker.ARMode == RexARSupportMode.NoARSupport) {
 			SelectedTransformationContainer.RotateFree(modelCamera.transform.position,
-				twoFingerDragDelta.x, twoFingerDragDelta.y);
+				dragDelta.x, dragDelta.y);
 		}
 		else {
-			SelectedTransformationContainer.Rotate(twoFingerDragDelta.x);
+			SelectedTransformationContainer.Rotate(dragDelta.x);
 		}
 
 		// Any applied transform restarts the cooldown that blocks tap selection.
 		ResetDeselectCooldown();
 	}
 
-	private void HandleTranslation(Vector2 twoFingerDragDelta)
+	private void HandleTranslation(Vector2 screenDelta)
 	{
-		Vector2 viewportDelta = Camera.main.ScreenToViewportPoint(twoFingerDragDelta);
+		Vector2 viewportDelta = Camera.main.ScreenToViewportPoint(screenDelta);
 		Vector3 normalVector = Vector3.forward;
 		Vector3 endTranslation = Vector3.zero;
 
