@@ -8,20 +8,20 @@ public class DeleteAllChildrenOnARSceneExit : MonoBehaviour
 
     void Awake()
     {
-        EventManager.StartListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), OnArSceneReset);
+        EventManager.StartListening(EventDefinitions.ARScreenEvents.ResetARScene.GetEventID(), OnArSceneReset);
     }
 
     void OnDestroy()
     {
-        EventManager.StopListening(EventDefinitionEnumExtension.GetEventID(EventDefinitions.ARScreenEvents.ResetARScene), OnArSceneReset);
+        EventManager.StopListening(EventDefinitions.ARScreenEvents.ResetARScene.GetEventID(), OnArSceneReset);
     }
 
     /// <summary>
     /// Excluded children outlive every AR scene reset.
     /// </summary>
-    public void ExcludeChildObject(GameObject o)
+    public void ExcludeChildObject(GameObject childObject)
     {
-        excludeChildren.Add(o.transform);
+        excludeChildren.Add(childObject.transform);
     }
 
     private void OnArSceneReset()

@@ -109,7 +109,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
 
         Debug.Log("StartPlacement" + (fixedRealWorldAnchor ? " anchored at fixed point" : " anchoring on hit plane"));
 
-        EventManager.TriggerEvent(EventDefinitionEnumExtension.GetEventID<EventDef.ARScreenEvents>(EventDef.ARScreenEvents.SnappingPlacementActive), true);
+        EventManager.TriggerEvent(EventDef.ARScreenEvents.SnappingPlacementActive.GetEventID(), true);
 
         // A fixed anchor from a QR code keeps the anchor and only updates the transform.
         if (fixedRealWorldAnchor)
@@ -159,7 +159,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         cameraCullingMask.ShowModelOnly();
     }
 
-    public void OnLeanFingerUp(Lean.Touch.LeanFinger fingerTouch)
+    public void OnLeanFingerUp(LeanFinger fingerTouch)
     {
         // Touches that started or ended on UI never place the model.
         if (fingerTouch.StartedOverGui || fingerTouch.IsOverGui)
@@ -387,7 +387,7 @@ public class ObjectPlacementHandler : InstancedMonoBehaviour<ObjectPlacementHand
         }
 
         /* Activate DARScreenControl again */
-        EventManager.TriggerEvent(EventDefinitionEnumExtension.GetEventID<EventDef.ARScreenEvents>(EventDef.ARScreenEvents.SnappingPlacementActive), false);
+        EventManager.TriggerEvent(EventDef.ARScreenEvents.SnappingPlacementActive.GetEventID(), false);
 
         Debug.Log("Stop placement coroutine");
     }
